@@ -1,0 +1,515 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using Path = System.IO.Path;
+using TextBox = System.Windows.Controls.TextBox;
+
+
+namespace DORVOLOR
+{
+    /// <summary>
+    /// Interaction logic for MainWindow.xaml
+    /// </summary>
+    public partial class MainWindow : Window
+    {
+        private static readonly TimeSpan _guardTPAfterCharge = TimeSpan.FromSeconds(60);
+        private static readonly TimeSpan _guardDryFromTP = TimeSpan.FromSeconds(120);
+        private static readonly TimeSpan _guardDropFromCrack1 = TimeSpan.FromSeconds(150);
+
+        private static readonly SolidColorBrush BT_STROKE = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FFE92027"));
+        private static readonly SolidColorBrush ET_STROKE = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FF0044EA"));
+        private static readonly SolidColorBrush ROR_STROKE = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FFA500"));
+        private static readonly SolidColorBrush BT_BG_STROKE = new SolidColorBrush(BT_STROKE.Color) { Opacity = 0.35 };
+        private static readonly SolidColorBrush ET_BG_STROKE = new SolidColorBrush(ET_STROKE.Color) { Opacity = 0.35 };
+        private static readonly SolidColorBrush ROR_BG_STROKE = new SolidColorBrush(ROR_STROKE.Color) { Opacity = 0.35 };
+
+        public static PngBitmapEncoder png = new PngBitmapEncoder();
+
+        public class clsSetAll
+        {
+            public string SetMachine { get; set; }
+            public clsSetModbus SetModbus { get; set; }
+            public clsSetHttp SetHttp { get; set; }
+            public List<clsSetInput> SetInputs { get; set; }
+            public List<clsSetExtraInput> SetExtraInputs { get; set; }
+            public List<clsSetAnaWrite> SetAnaWrites { get; set; }
+            public List<clsSetDigWrite> SetDigWrites { get; set; }
+            public List<clsSetButton> SetButtons { get; set; }
+            public clsSetRoastPref SetRoastPref { get; set; }
+            public bool Set_BlinkBtn { get; set; }
+            public bool Set_AiPredict { get; set; }
+            public bool Set_PredCursor { get; set; }
+            public bool Set_Buzzer { get; set; }
+            public bool Set_Warning { get; set; }
+            public string Set_Buzz_Status { get; set; }
+            public string Set_Warn_Status { get; set; }
+        }
+
+        public class clsSetModbus
+        {
+            public string ModType { get; set; }
+            public string ComPort { get; set; }
+            public string Baudrate { get; set; }
+            public string Parity { get; set; }
+            public string Databits { get; set; }
+            public string Stopbits { get; set; }
+            public string TcpIP { get; set; }
+            public string TcpPort { get; set; }
+            public string Timeout { get; set; }
+        }
+        public class clsSetHttp
+        {
+            public string IP { get; set; }
+            public string User { get; set; }
+            public string Pass { get; set; }
+        }
+        public class clsSetInput
+        {
+            public string Slave { get; set; }
+            public string Register { get; set; }
+            public string Function { get; set; }
+            public string Divider { get; set; }
+            public string Mode { get; set; }
+            public string Decode { get; set; }
+            public string Command { get; set; }
+            public string Value { get; set; }
+        }
+        public class clsSetExtraInput
+        {
+            public bool Enable { get; set; }
+            public string Label { get; set; }
+            public string Slave { get; set; }
+            public string Register { get; set; }
+            public string Divider { get; set; }
+            public string Command { get; set; }
+            public string Value { get; set; }
+        }
+        public class clsSetAnaWrite
+        {
+            public bool Enable { get; set; }
+            public string Label { get; set; }
+            public string Action { get; set; }
+            public string Scala { get; set; }
+            public string Command { get; set; }
+            public string Status { get; set; }
+            public string Offset { get; set; }
+            public string Factor { get; set; }
+            public string Min { get; set; }
+            public string Max { get; set; }
+            public string Value { get; set; }
+
+            public bool ReqWrite { get; set; }
+            public string ValWrite { get; set; }
+            public double ValSlide { get; set; }
+            public string ValStatus { get; set; }
+            public string ValStatus_ { get; set; }
+            public List<byte> lstCmdUid { get; set; }
+            public List<ushort> lstCmdReg { get; set; }
+            public bool SkipStatus { get; set; }
+            public bool StatusChanged { get; set; }
+            public bool bClicked { get; set; }
+            public bool bMouseDown { get; set; }
+            public bool bMouseUp { get; set; }
+        }
+
+        public class clsSetDigWrite
+        {
+            public bool Enable { get; set; }
+            public string Label { get; set; }
+            public string CommandOn { get; set; }
+            public string CommandOff { get; set; }
+            public string Status { get; set; }
+            public string ValOn { get; set; }
+            public string ValOff { get; set; }
+            public bool ReqWrite { get; set; }
+            public string ValWrite { get; set; }
+            public string Value { get; set; }
+
+            public List<byte> lstOnUid { get; set; }
+            public List<ushort> lstOnReg { get; set; }
+            public List<ushort> lstOnVal { get; set; }
+            public List<byte> lstOffUid { get; set; }
+            public List<ushort> lstOffReg { get; set; }
+            public List<ushort> lstOffVal { get; set; }
+            public byte stsUid { get; set; }
+            public ushort stsReg { get; set; }
+            public string ValStatus { get; set; }
+            public bool SkipStatus { get; set; }
+        }
+        public class clsSetButton
+        {
+            public bool Enable { get; set; }
+            public string Label { get; set; }
+            public string Command { get; set; }
+            public bool ReqWrite { get; set; }
+            public List<byte> lstCmdUid { get; set; }
+            public List<ushort> lstCmdReg { get; set; }
+            public List<ushort> lstCmdVal { get; set; }
+        }
+        public class clsSetRoastPref
+        {
+            public int PrefDryend { get; set; }
+            public int PrefCrack1 { get; set; }
+            public int PrefCrack2 { get; set; }
+            public int PrefInitCoolend { get; set; }
+            public int PrefCoolend { get; set; }
+            public float PrefDecCharge { get; set; }
+            public float PrefDecDrop { get; set; }
+            public int PrefDecChargeTime { get; set; }
+            public int PrefDecDropTime { get; set; }
+            public bool MarkCharge { get; set; }
+            public bool MarkDryend { get; set; }
+            public bool MarkCrack1 { get; set; }
+            public bool MarkCrack2 { get; set; }
+            public bool MarkDrop { get; set; }
+            public bool MarkCoolend { get; set; }
+            public double ROR_Delta { get; set; }
+            public int ROR_Time { get; set; }
+            public double ROR_DeltaSpanBase { get; internal set; }
+            public double ROR_SmoothSec { get; set; } = 12.0;
+            public double ROR_SlewPerSec { get; set; } = 0.6;
+            public double ROR_DeltaSpanSec { get; set; } = 10.0;
+        }
+        public class clsEvent
+        {
+            public string Time { get; set; }
+            public string Val_BT { get; set; }
+            public string Val_Burner { get; set; }
+            public string Val_Damper { get; set; }
+            public string Val_ROR { get; set; }
+            public string Val_Drum { get; set; }
+            public string Ev_Charge { get; set; }
+            public string Ev_TP { get; set; }
+            public string Ev_DryEnd { get; set; }
+            public string Ev_Crack1 { get; set; }
+            public string Ev_Crack2 { get; set; }
+            public string Ev_Drop { get; set; }
+            public string Ev_CoolEnd { get; set; }
+            public string Val_ET { get; set; }
+        }
+
+        public class clsFiles
+        {
+            public string Name { get; set; }
+            public string File { get; set; }
+        }
+        public class clsNotifText
+        {
+            public string EN { get; set; }
+            public string ID { get; set; }
+        }
+        public class clsNotif
+        {
+            public string No { get; set; }
+            public string Urutan { get; set; }
+            public List<clsNotifText> Texts { get; set; }
+        }
+    }
+
+    public partial class SaveWindow : Window
+    {
+
+
+        private static readonly string DocsFolder = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+        private static readonly string DorvolorRoot = System.IO.Path.Combine(DocsFolder, "DORVOLOR Ai+");
+        private static readonly string RoastlogFolder = System.IO.Path.Combine(DorvolorRoot, "Roastlog");
+       
+        private void AddToRecents(string filePath)
+        {
+            if (string.IsNullOrWhiteSpace(filePath)) return;
+
+            try
+            {
+                string recentFolder = @"C:\Dorvolor";
+                string recentPath = Path.Combine(recentFolder, "Recents.txt");
+
+                if (!Directory.Exists(recentFolder))
+                    Directory.CreateDirectory(recentFolder);
+
+                var lines = new List<string>();
+
+                if (File.Exists(recentPath))
+                    lines.AddRange(File.ReadAllLines(recentPath));
+
+                // === HAPUS DUPLIKAT berdasarkan path yang sama ===
+                for (int i = lines.Count - 1; i >= 0; i--)
+                {
+                    var parts = lines[i].Split('#');
+                    if (parts.Length >= 2)
+                    {
+                        string existingPath = parts[1]?.Trim() ?? "";
+                        if (string.Equals(existingPath, filePath, StringComparison.OrdinalIgnoreCase))
+                            lines.RemoveAt(i);
+                    }
+                }
+
+                // Tambahkan record baru di paling atas
+                string fileName = Path.GetFileNameWithoutExtension(filePath);
+                if (string.IsNullOrEmpty(fileName))
+                    fileName = filePath;
+
+                lines.Insert(0, fileName + "#" + filePath);
+
+                // Batasi sampai 10 data terakhir
+                if (lines.Count > 10)
+                    lines = lines.GetRange(0, 10);
+
+                File.WriteAllLines(recentPath, lines.ToArray());
+            }
+            catch
+            {
+                // Tidak perlu menampilkan pesan error di log
+            }
+        }
+
+        public SaveWindow()
+        {
+            InitializeComponent();
+        }
+
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+        }
+
+        private void btnSave_Click(object sender, RoutedEventArgs e)
+        {
+            TrySaveSetupMachine();
+            EnsureDefaultFolders();
+
+            try
+            {
+                string header = "";
+                header += "Date=" + GetDateString();
+                header += "$Batch=" + SafeText(FindByName<ComboBox>("cboBatch"));
+                header += "$Beans=" + SafeText(FindByName<TextBox>("txtBeans"));
+                header += "$Crop=" + SafeText(FindByName<ComboBox>("cboCrop"));
+                header += "$Weight=" + SafeText(FindByName<TextBox>("txtWeight"));
+                header += "$Volume=" + SafeText(FindByName<TextBox>("txtVolume"));
+                header += "$Density=" + SafeText(FindByName<TextBox>("txtDensity"));
+                header += "$Moisture=" + SafeText(FindByName<TextBox>("txtMoisture"));
+                header += "$Color=" + SafeText(FindByName<ComboBox>("cboColor"));
+
+                header += "$Organization=" + ReadDynamic("organization");
+                header += "$Operator=" + ReadDynamic("operator");
+
+                header += "$Machine=" + ReadFromControlOrFind("cboMachine", "txtMachine", "machine");
+                header += "$Model=" + ReadFromControlOrFind("cboModel", "txtModel", "model");
+                header += "$Heating=" + ReadFromControlOrFind("cboHeating", "txtHeating", "heating");
+                header += "$Pressure=" + ReadFromControlOrFind("cboPressure", "txtPressure", "pressure");
+                header += "$Speed=" + ReadFromControlOrFind("cboDrumSpeed", "txtDrumSpeed", "drumspeed");
+
+                var txtNote = FindByName<TextBox>("txtNote");
+                header += "$Note=" + (txtNote?.Text ?? "").Replace("\r", "{r}").Replace("\n", "{n}");
+                header += "$\r\n";
+
+                bool hasDrum = false;
+                string ana4 = FindByName<TextBlock>("lblAna4")?.Text ?? "A4";
+                string ana3 = FindByName<TextBlock>("lblAna3")?.Text ?? "A3";
+                string ana1 = FindByName<TextBlock>("lblAna1")?.Text ?? "";
+
+                string csv = "TIME;NILAI BT;NILAI ET;NILAI SLIDER " + ana4 + ";NILAI SLIDER " + ana3 + ";";
+                if (ana1 == "DRUM")
+                {
+                    csv += "NILAI SLIDER DRUM;";
+                    hasDrum = true;
+                }
+                csv += "EVENT CHARGE;EVENT TP;EVENT DRY END;EVENT 1ST CRACK;EVENT 2ND CRACK;EVENT DROP;EVENT COOL END\r\n";
+
+
+                var sb = new System.Text.StringBuilder();
+                sb.Append(header);
+                sb.Append(csv);
+
+                var events = MainWindow.AppWindow?.MyEvents;
+                if (events != null)
+                {
+                    foreach (var x in events)
+                    {
+                        sb.Append(x.Time).Append(';');
+                        sb.Append(x.Val_BT).Append(';');
+                        sb.Append(x.Val_ET).Append(';');
+                        sb.Append(x.Val_Burner).Append(';');
+                        sb.Append(x.Val_Damper).Append(';');
+                        if (hasDrum) sb.Append(x.Val_Drum).Append(';');
+
+                        sb.Append(x.Ev_Charge).Append(';');
+                        sb.Append(x.Ev_TP).Append(';');
+                        sb.Append(x.Ev_DryEnd).Append(';');
+                        sb.Append(x.Ev_Crack1).Append(';');
+                        sb.Append(x.Ev_Crack2).Append(';');
+                        sb.Append(x.Ev_Drop).Append(';');
+                        sb.Append(x.Ev_CoolEnd).Append("\r\n");
+                    }
+                }
+
+                string finalPath = BuildDefaultRoastlogPath();
+                System.IO.File.WriteAllText(finalPath, sb.ToString(), Encoding.UTF8);
+                AddToRecents(finalPath);
+                MessageBox.Show("Roast log are automatically saved to:\n" + finalPath,
+                                "Saved", MessageBoxButton.OK, MessageBoxImage.Information);
+
+                try
+                {
+                    if (MainWindow.AppWindow != null)
+                    {
+                        MainWindow.AppWindow.btnReset_Click(null, null);
+                    }
+                }
+                catch { }
+
+                OpenInventoryAndCloseMe();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Failed to save CSV: " + ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+        }
+
+        private void btnCancel_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                if (MainWindow.AppWindow != null)
+                {
+                    MainWindow.AppWindow.btnReset_Click(null, null);
+                }
+            }
+            catch { }
+
+            this.Close();
+        }
+
+        private void OpenInventoryAndCloseMe()
+        {
+            try
+            {
+                InventoryWindow? inv = System.Windows.Application.Current.Windows.OfType<InventoryWindow>().FirstOrDefault();
+                if (inv != null)
+                {
+                    inv.Show();
+                    inv.Activate();
+                }
+                else
+                {
+                    Window? owner = null;
+                    try { owner = MainWindow.AppWindow; } catch { }
+                    var newInv = new InventoryWindow();
+                    if (owner != null) newInv.Owner = owner;
+                    newInv.Show();
+                    newInv.Activate();
+                }
+            }
+            catch
+            {
+                var newInv = new InventoryWindow();
+                newInv.Show();
+            }
+            this.Close();
+        }
+
+
+        private void TrySaveSetupMachine()
+        {
+        }
+
+        private void EnsureDefaultFolders()
+        {
+            try
+            {
+                if (!Directory.Exists(RoastlogFolder))
+                    Directory.CreateDirectory(RoastlogFolder);
+            }
+            catch { }
+
+        }
+
+        private string GetDateString()
+        {
+            return DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"); // gunakan format standar jika ingin parseable
+        }
+
+        private static string SanitizeForFile(string s)
+        {
+            var invalid = Path.GetInvalidFileNameChars();
+            var clean = new string((s ?? "").Where(c => !invalid.Contains(c)).ToArray()).Trim();
+            if (string.IsNullOrEmpty(clean)) clean = "_";
+            return clean;
+        }
+
+        private static string Shorten(string s, int maxLen, string fallback = "")
+        {
+            s = (s ?? "").Trim();
+            if (string.IsNullOrWhiteSpace(s)) s = fallback;
+            if (s.Length > maxLen) s = s.Substring(0, maxLen);
+            return s;
+        }
+
+        private string BuildDefaultRoastlogPath()
+        {
+            string ts = DateTime.Now.ToString("yyyyMMdd_HHmmss");
+            string beans = SafeText(FindByName<TextBox>("txtBeans"));
+            string batch = SafeText(FindByName<ComboBox>("cboBatch"));
+            string machine = ReadFromControlOrFind("cboMachine", "txtMachine", "machine");
+
+            beans = Shorten(SanitizeForFile(beans), 24, "Beans");
+            batch = Shorten(SanitizeForFile(batch), 12, "B");
+            machine = Shorten(SanitizeForFile(machine), 18, "M");
+
+            string fileName = $"roast_log_{ts}_{beans}_{batch}_{machine}.csv";
+            return System.IO.Path.Combine(RoastlogFolder, fileName);
+        }
+
+        private string SafeText(TextBox? tb)
+        {
+            return (tb?.Text ?? "").Trim();
+        }
+
+        private string SafeText(ComboBox? cb)
+        {
+            if (cb == null) return "";
+            if (cb.SelectedItem is ComboBoxItem it) return (it.Content?.ToString() ?? "").Trim();
+            return (cb.Text ?? "").Trim();
+        }
+
+        private T? FindByName<T>(string name) where T : class
+        {
+            try { return this.FindName(name) as T; } catch { return null; }
+        }
+
+        private string ReadDynamic(string key)
+        {
+            switch ((key ?? "").ToLowerInvariant())
+            {
+                case "organization":
+                    return SafeText(FindByName<TextBox>("txtOrganization"))
+                           is var t1 && t1 != "" ? t1 : SafeText(FindByName<ComboBox>("cboOrganization"));
+                case "operator":
+                    return SafeText(FindByName<TextBox>("txtOperator"))
+                           is var t2 && t2 != "" ? t2 : SafeText(FindByName<ComboBox>("cboOperator"));
+                default:
+                    return "";
+            }
+        }
+
+        private string ReadFromControlOrFind(string comboName, string textName, string fallbackKey)
+        {
+            var tb = FindByName<TextBox>(textName);
+            var cb = FindByName<ComboBox>(comboName);
+
+            string val = SafeText(tb);
+            if (!string.IsNullOrEmpty(val)) return val;
+
+            val = SafeText(cb);
+            if (!string.IsNullOrEmpty(val)) return val;
+
+            val = ReadDynamic(fallbackKey);
+            return val;
+        }
+    }
+}

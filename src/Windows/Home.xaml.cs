@@ -1,0 +1,36 @@
+using System;
+using System.Linq;
+using System.Windows;
+
+namespace DORVOLOR
+{
+    public partial class Home : Window
+    {
+        public Home()
+        {
+            InitializeComponent();
+        }
+
+        // Pakai instance yang sudah terbuka, kalau belum ada buat baru
+        private static void ShowWindow<T>(string title) where T : Window, new()
+        {
+            try
+            {
+                var win = Application.Current.Windows.OfType<T>().FirstOrDefault() ?? new T();
+                win.Show();
+                win.Activate();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Gagal membuka " + title + ":\n" + ex.Message,
+                                title,
+                                MessageBoxButton.OK,
+                                MessageBoxImage.Error);
+            }
+        }
+
+        private void btnPricelist_Click(object sender, RoutedEventArgs e) => ShowWindow<Pricelist>("Pricelist");
+        private void btnFirmware_Click(object sender, RoutedEventArgs e) => ShowWindow<Firmware>("Update Firmware");
+        private void btnLicenses_Click(object sender, RoutedEventArgs e) => ShowWindow<OpenSourceLicensesWindow>("Open Source Licenses");
+    }
+}

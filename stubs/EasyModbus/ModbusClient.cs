@@ -42,7 +42,10 @@ namespace EasyModbus
                 return;
             }
             tcpClient = new TcpClient();
-            if (!tcpClient.ConnectAsync(IPAddress, Port).Wait(ConnectionTimeout))
+            bool done;
+            try { done = tcpClient.ConnectAsync(IPAddress, Port).Wait(ConnectionTimeout); }
+            catch (AggregateException ex) { Disconnect(); throw ex.InnerException; }
+            if (!done)
             {
                 Disconnect();
                 throw new TimeoutException("Connection to " + IPAddress + ":" + Port + " timed out");

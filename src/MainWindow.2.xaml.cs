@@ -12,7 +12,6 @@ using System.Windows.Threading;
 using System.Collections.Concurrent;
 using Newtonsoft.Json;
 using Microsoft.Web.WebView2.Core;
-using static DORVOLOR.Blank;
 
 using LiveCharts;
 

@@ -11,7 +11,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Shapes;
 using LiveCharts;
 using LiveCharts.Defaults;
-using LiveCharts.Helpers;
 using LiveCharts.Wpf;
 using MaterialDesignThemes.Wpf;
 using Microsoft.Web.WebView2.Core;
@@ -120,7 +119,7 @@ namespace DORVOLOR
         private int num12;
         private int numTP;
         object trybtnStop_Click;
-        enum ChargeMode { Manual = 0, Auto = 1 }
+        public enum ChargeMode { Manual = 0, Auto = 1, Hybrid = 2, Off = 3 }
         private ChargeMode _chargeMode = ChargeMode.Manual;
         private bool _origMarkChargeSetting;
 

@@ -1,5 +1,4 @@
 using LiveCharts;
-using LiveCharts.Configurations;
 using LiveCharts.Defaults;
 using LiveCharts.Wpf;
 using MaterialDesignThemes.Wpf;
@@ -133,26 +132,6 @@ namespace DORVOLOR
       {
         MessageBox.Show("Error Save to file! " + exSave.Message);
       }
-    }
-
-    public class clsSetAll
-    {
-      public int SetMachine;
-      public List<clsSetInput> SetInputs;
-      public List<clsSetExtraInput> SetExtraInputs;
-      public List<clsSetAnaWrite> SetAnaWrites;
-      public List<clsSetDigWrite> SetDigWrites;
-      public List<clsSetButton> SetButtons;
-      public clsSetModbus SetModbus;
-      public clsSetHttp SetHttp;
-      public clsSetRoastPref SetRoastPref;
-      public bool Set_BlinkBtn;
-      public bool Set_AiPredict;
-      public bool Set_PredCursor;
-      public bool Set_Buzzer;
-      public bool Set_Warning;
-      public string Set_Buzz_Status;
-      public string Set_Warn_Status;
     }
 
 

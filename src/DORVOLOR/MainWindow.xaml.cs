@@ -309,9 +309,9 @@ namespace DORVOLOR
                 header += "$\r\n";
 
                 bool hasDrum = false;
-                string ana4 = FindByName<TextBlock>("lblAna4")?.Text ?? "A4";
-                string ana3 = FindByName<TextBlock>("lblAna3")?.Text ?? "A3";
-                string ana1 = FindByName<TextBlock>("lblAna1")?.Text ?? "";
+                string ana4 = MainWindow.AppWindow?.lblAna4?.Text ?? "A4";
+                string ana3 = MainWindow.AppWindow?.lblAna3?.Text ?? "A3";
+                string ana1 = MainWindow.AppWindow?.lblAna1?.Text ?? "";
 
                 string csv = "TIME;NILAI BT;NILAI ET;NILAI SLIDER " + ana4 + ";NILAI SLIDER " + ana3 + ";";
                 if (ana1 == "DRUM")

@@ -9,7 +9,6 @@ using System.Timers;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using static DORVOLOR.clsRoasting;
 using Newtonsoft.Json.Linq;
 using LiveCharts;
 using LiveCharts.Defaults;

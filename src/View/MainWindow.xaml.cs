@@ -13,12 +13,8 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media.Animation;
 
-using DORVOLOR.Controllers;
-using DORVOLOR.Models;
-using DORVOLOR.Utils;
 
 using LiveCharts;
-using LiveCharts.Configurations;
 using LiveCharts.Defaults;
 using LiveCharts.Wpf;
 using LiveCharts.Wpf.Charts.Base;

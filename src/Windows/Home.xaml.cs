@@ -18,6 +18,7 @@ namespace DORVOLOR
             {
                 var win = Application.Current.Windows.OfType<T>().FirstOrDefault() ?? new T();
                 win.Show();
+                if (win.WindowState == WindowState.Minimized) win.WindowState = WindowState.Normal;
                 win.Activate();
             }
             catch (Exception ex)
@@ -29,6 +30,10 @@ namespace DORVOLOR
             }
         }
 
+        private void btnRoastLog_Click(object sender, RoutedEventArgs e) => ShowWindow<MainWindow>("Roast Log");
+        private void btnInventory_Click(object sender, RoutedEventArgs e) => ShowWindow<InventoryWindow>("Inventory");
+        private void btnComparator_Click(object sender, RoutedEventArgs e) => ShowWindow<comparatorWindow>("Comparator");
+        private void btnExport_Click(object sender, RoutedEventArgs e) => ShowWindow<ExportWindow>("Export");
         private void btnPricelist_Click(object sender, RoutedEventArgs e) => ShowWindow<Pricelist>("Pricelist");
         private void btnFirmware_Click(object sender, RoutedEventArgs e) => ShowWindow<Firmware>("Update Firmware");
         private void btnLicenses_Click(object sender, RoutedEventArgs e) => ShowWindow<OpenSourceLicensesWindow>("Open Source Licenses");

@@ -515,7 +515,7 @@ namespace DORVOLOR
 
             try
             {
-                OpenFileLog(path);
+                (MainWindow.AppWindow ?? new MainWindow()).OpenRoastlogFromInventory(path, bringToFront);
 
                 if (bringToFront)
                 {

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using RestSharp;
 
 namespace DORVOLOR
 {
@@ -8,24 +9,6 @@ namespace DORVOLOR
     /// </summary>
     public partial class MainWindow : System.Windows.Window
     {
-
-        public RestSharp.RestClient restClient;
-        public int Loop_Poll;
-        long lrx;
-        long ltx;
-        bool bBuzzer;
-        bool bWarning;
-        public clsSetModbus SetModbus;
-        public System.Collections.Generic.List<clsSetInput> SetInputs;
-        public System.Collections.Generic.List<clsSetExtraInput> SetExtraInputs;
-        public System.Collections.Generic.List<clsSetAnaWrite> SetAnaWrites;
-        public System.Collections.Generic.List<clsSetDigWrite> SetDigWrites;
-        public System.Collections.Generic.List<clsSetButton> SetButtons;
-
-        public EasyModbus.ModbusClient MyModbus;
-
-        public string Set_Buzz_Status;
-        public string Set_Warn_Status;
 
         private void BwPoll_DoWork(object sender, DoWorkEventArgs e)
         {

@@ -7,7 +7,6 @@ using System.Threading;
 using System.Windows.Threading;
 using LiveCharts.Wpf;
 using LiveCharts;
-using LiveCharts.Helpers;
 using LiveCharts.Defaults;
 using System.ComponentModel;
 using System.IO;

@@ -1,0 +1,11 @@
+using System.Windows;
+
+namespace DORVOLOR
+{
+    public partial class CoffeeFlavorWheel : Window
+    {
+        public CoffeeFlavorWheel()
+        {
+        }
+    }
+}

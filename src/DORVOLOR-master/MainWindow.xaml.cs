@@ -120,7 +120,7 @@ namespace DORVOLOR
       try
       {
         string sfile = System.AppDomain.CurrentDomain.BaseDirectory + @"\Settings.txt";
-        string sfile2 = @"C:" + @"\Normon\" + "Settings.txt";
+        string sfile2 = @"C:" + @"\Dorvolor\" + "Settings.txt";
 
         // Prefer external settings path if the file exists there; otherwise create one next to EXE
         string targetPath = sfile;

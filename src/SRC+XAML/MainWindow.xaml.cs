@@ -289,7 +289,7 @@ namespace DORVOLOR
                                 else ce.Ev_DryEnd = "0";
                                 if (e_1Crack >= 0) ce.Ev_Crack1 = vals[e_1Crack];
                                 else ce.Ev_Crack1 = "0";
-                                if (AfterTPGuard && e_2Crack >= 0) ce.Ev_Crack2 = vals[e_2Crack];
+                                if (e_2Crack >= 0) ce.Ev_Crack2 = vals[e_2Crack];
                                 else ce.Ev_Crack2 = "0";
                                 if (e_Drop >= 0) ce.Ev_Drop = vals[e_Drop];
                                 else ce.Ev_Drop = "0";

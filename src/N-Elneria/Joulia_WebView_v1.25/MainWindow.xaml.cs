@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
+using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using System.Net.Http;
 using System.Net.WebSockets;
@@ -306,66 +307,68 @@ namespace DORVOLOR
             var root = new Grid();
 
             // top bar
-            btnMenuShow = new Button { Name = "btnMenuShow" };
+            btnMenuShow = new Button { Name = "btnMenuShow", Content = "☰", Width = 40 };
             btnMenuShow.Click += btnMenuShow_Click;
-            pnlLogo = new StackPanel { Name = "pnlLogo" };
+            pnlLogo = new StackPanel { Name = "pnlLogo", Orientation = Orientation.Horizontal };
 
-            txtBtnStart = new TextBlock { Name = "txtBtnStart" };
-            btnStart = new Button { Name = "btnStart", Content = txtBtnStart };
+            txtBtnStart = new TextBlock { Name = "txtBtnStart", Text = "START" };
+            btnStart = new Button { Name = "btnStart", Content = txtBtnStart, IsEnabled = false };
             btnStart.Click += btnStart_Click;
 
-            txtBtnStop = new TextBlock { Name = "txtBtnStop" };
-            btnStop = new Button { Name = "btnStop", Content = txtBtnStop };
+            txtBtnStop = new TextBlock { Name = "txtBtnStop", Text = "STOP" };
+            btnStop = new Button { Name = "btnStop", Content = txtBtnStop, Visibility = Visibility.Hidden };
             btnStop.Click += btnStop_Click;
 
-            txtBtnAutoEvent = new TextBlock { Name = "txtBtnAutoEvent" };
-            btnAutoEvents = new Button { Name = "btnAutoEvents", Content = txtBtnAutoEvent };
+            txtBtnAutoEvent = new TextBlock { Name = "txtBtnAutoEvent", Text = "AUTO EVENT" };
+            btnAutoEvents = new Button { Name = "btnAutoEvents", Content = txtBtnAutoEvent, IsEnabled = false };
             btnAutoEvents.Click += btnAutoEvents_Click;
-            btnAutoEventsRun = new Button { Name = "btnAutoEventsRun" };
+            btnAutoEventsRun = new Button { Name = "btnAutoEventsRun", Content = "AUTO EVENT RUNNING", Visibility = Visibility.Hidden };
 
-            btnConnect = new Button { Name = "btnConnect" };
+            btnConnect = new Button { Name = "btnConnect", Content = "CONNECT" };
             btnConnect.Click += btnConnect_Click;
-            btnDisconnect = new Button { Name = "btnDisconnect" };
+            btnDisconnect = new Button { Name = "btnDisconnect", Content = "DISCONNECT", Visibility = Visibility.Hidden };
             btnDisconnect.Click += btnDisconnect_Click;
 
-            btnHome = new Button { Name = "btnHome" };
+            btnHome = new Button { Name = "btnHome", Content = "HOME" };
             btnHome.Click += btnHome_Click;
-            btnInventory = new Button { Name = "btnInventory" };
+            btnInventory = new Button { Name = "btnInventory", Content = "INVENTORY" };
             btnInventory.Click += btnInventory_Click;
-            btnOpenConfig = new Button { Name = "btnOpenConfig" };
+            btnOpenConfig = new Button { Name = "btnOpenConfig", Content = "SETTINGS" };
             btnOpenConfig.Click += btnOpenConfig_Click;
-            pnlLinks = new StackPanel { Name = "pnlLinks" };
+            pnlLinks = new StackPanel { Name = "pnlLinks", Orientation = Orientation.Horizontal };
             AddChildren(pnlLinks, btnHome, btnInventory, btnOpenConfig);
 
             // roast timing
-            txtTimeCool = new TextBlock { Name = "txtTimeCool" };
-            txtTimeDev = new TextBlock { Name = "txtTimeDev" };
-            txtTime2 = new TextBlock { Name = "txtTime2" };
-            txtTime1 = new TextBlock { Name = "txtTime1" };
+            txtTimeCool = new TextBlock { Name = "txtTimeCool", Text = "00:00", FontSize = 18 };
+            txtTimeDev = new TextBlock { Name = "txtTimeDev", Text = "00:00", FontSize = 18 };
+            txtTime2 = new TextBlock { Name = "txtTime2", Text = "00:00", FontSize = 18 };
+            txtTime1 = new TextBlock { Name = "txtTime1", Text = "00:00", FontSize = 18 };
             txtPrefDryend = new TextBlock { Name = "txtPrefDryend" };
             txtPrefCrack1 = new TextBlock { Name = "txtPrefCrack1" };
-            txtTimeDryend = new TextBlock { Name = "txtTimeDryend" };
-            txtTimeCrack1 = new TextBlock { Name = "txtTimeCrack1" };
+            txtTimeDryend = new TextBlock { Name = "txtTimeDryend", Text = "00:00", FontSize = 18 };
+            txtTimeCrack1 = new TextBlock { Name = "txtTimeCrack1", Text = "00:00", FontSize = 18 };
 
-            txtAiLang = new TextBlock { Name = "txtAiLang" };
+            txtAiLang = new TextBlock { Name = "txtAiLang", Text = "EN" };
             btnAiLang = new Button { Name = "btnAiLang", Content = txtAiLang };
             btnAiLang.Click += btnAiLang_Click;
 
-            canMain = new Canvas { Name = "canMain" };
-            txtNotif = new TextBlock { Name = "txtNotif" };
+            canMain = new Canvas { Name = "canMain", Height = 30, ClipToBounds = true };
+            txtNotif = new TextBlock { Name = "txtNotif", FontSize = 14 };
+            Canvas.SetTop(txtNotif, 7);
+            canMain.Children.Add(txtNotif); // Scroll() menggerakkan Canvas.Top/Left txtNotif di dalam canMain
 
             // roast information
-            txtSingleorigin = new TextBlock { Name = "txtSingleorigin" };
-            txtCap = new TextBlock { Name = "txtCap" };
-            txtChargeTemp = new TextBlock { Name = "txtChargeTemp" };
-            txtDropTemp = new TextBlock { Name = "txtDropTemp" };
-            txtDuration = new TextBlock { Name = "txtDuration" };
-            txtDevelop = new TextBlock { Name = "txtDevelop" };
-            txtOperator = new TextBlock { Name = "txtOperator" };
-            txtType = new TextBlock { Name = "txtType" };
-            txtET = new TextBlock { Name = "txtET" };
-            txtBT = new TextBlock { Name = "txtBT" };
-            txtROR = new TextBlock { Name = "txtROR" };
+            txtSingleorigin = new TextBlock { Name = "txtSingleorigin", Text = "-" };
+            txtCap = new TextBlock { Name = "txtCap", Text = "-" };
+            txtChargeTemp = new TextBlock { Name = "txtChargeTemp", Text = "-" };
+            txtDropTemp = new TextBlock { Name = "txtDropTemp", Text = "-" };
+            txtDuration = new TextBlock { Name = "txtDuration", Text = "-" };
+            txtDevelop = new TextBlock { Name = "txtDevelop", Text = "-" };
+            txtOperator = new TextBlock { Name = "txtOperator", Text = "-" };
+            txtType = new TextBlock { Name = "txtType", Text = "-" };
+            txtET = new TextBlock { Name = "txtET", Text = "0", FontSize = 32, FontWeight = FontWeights.Bold };
+            txtBT = new TextBlock { Name = "txtBT", Text = "0", FontSize = 32, FontWeight = FontWeights.Bold };
+            txtROR = new TextBlock { Name = "txtROR", Text = "0", FontSize = 32, FontWeight = FontWeights.Bold };
 
             lblExtraInput1 = new TextBlock { Name = "lblExtraInput1" };
             txtExtraInput1 = new TextBlock { Name = "txtExtraInput1" };
@@ -384,73 +387,82 @@ namespace DORVOLOR
             panExtraInput4 = new StackPanel { Name = "panExtraInput4" };
             AddChildren(panExtraInput4, lblExtraInput4, txtExtraInput4);
 
-            btnReset = new Button { Name = "btnReset" };
+            btnReset = new Button { Name = "btnReset", Content = "RESET", Margin = new Thickness(0, 8, 0, 0) };
             btnReset.Click += btnReset_Click;
 
-            // actuator buttons
-            imgBurner = new Image { Name = "imgBurner" };
+            // actuator buttons: SetDigLogo membaca img.Source, jadi setiap saklar mulai dari tog_off
+            var togOff = new BitmapImage(new System.Uri("pack://application:,,,/icon/tog_off.png"));
+            imgBurner = new Image { Name = "imgBurner", Source = togOff, Width = 48, Height = 24 };
             btnBurner = new Button { Name = "btnBurner", Content = imgBurner };
             btnBurner.Click += btnBurner_Click;
             pnlBtnBurner = new DockPanel { Name = "pnlBtnBurner" };
             pnlBtnBurner.Children.Add(btnBurner);
+            pnlBtnBurner.Children.Add(new TextBlock { Text = "BURNER", VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(8, 0, 0, 0) });
 
-            imgCooling = new Image { Name = "imgCooling" };
+            imgCooling = new Image { Name = "imgCooling", Source = togOff, Width = 48, Height = 24 };
             btnCooling = new Button { Name = "btnCooling", Content = imgCooling };
             btnCooling.Click += btnCooling_Click;
             pnlBtnCooling = new DockPanel { Name = "pnlBtnCooling" };
             pnlBtnCooling.Children.Add(btnCooling);
+            pnlBtnCooling.Children.Add(new TextBlock { Text = "COOLING", VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(8, 0, 0, 0) });
 
-            imgAgitator = new Image { Name = "imgAgitator" };
+            imgAgitator = new Image { Name = "imgAgitator", Source = togOff, Width = 48, Height = 24 };
             btnAgitator = new Button { Name = "btnAgitator", Content = imgAgitator };
             btnAgitator.Click += btnAgitator_Click;
             pnlBtnAgitator = new DockPanel { Name = "pnlBtnAgitator" };
             pnlBtnAgitator.Children.Add(btnAgitator);
+            pnlBtnAgitator.Children.Add(new TextBlock { Text = "AGITATOR", VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(8, 0, 0, 0) });
 
-            imgLamp = new Image { Name = "imgLamp" };
+            imgLamp = new Image { Name = "imgLamp", Source = togOff, Width = 48, Height = 24 };
             btnLamp = new Button { Name = "btnLamp", Content = imgLamp };
             btnLamp.Click += btnLamp_Click;
             pnlBtnLamp = new DockPanel { Name = "pnlBtnLamp" };
             pnlBtnLamp.Children.Add(btnLamp);
+            pnlBtnLamp.Children.Add(new TextBlock { Text = "LAMP", VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(8, 0, 0, 0) });
 
-            imgHopper = new Image { Name = "imgHopper" };
+            imgHopper = new Image { Name = "imgHopper", Source = togOff, Width = 48, Height = 24 };
             btnHopper = new Button { Name = "btnHopper", Content = imgHopper };
             btnHopper.Click += btnHopper_Click;
             pnlBtnHopper = new DockPanel { Name = "pnlBtnHopper" };
             pnlBtnHopper.Children.Add(btnHopper);
+            pnlBtnHopper.Children.Add(new TextBlock { Text = "FLAP HOPPER", VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(8, 0, 0, 0) });
 
-            imgDrum = new Image { Name = "imgDrum" };
+            imgDrum = new Image { Name = "imgDrum", Source = togOff, Width = 48, Height = 24 };
             btnDrum = new Button { Name = "btnDrum", Content = imgDrum };
             btnDrum.Click += btnDrum_Click;
             pnlBtnDrum = new DockPanel { Name = "pnlBtnDrum" };
             pnlBtnDrum.Children.Add(btnDrum);
+            pnlBtnDrum.Children.Add(new TextBlock { Text = "DRUM DOOR", VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(8, 0, 0, 0) });
 
-            imgFlap = new Image { Name = "imgFlap" };
+            imgFlap = new Image { Name = "imgFlap", Source = togOff, Width = 48, Height = 24 };
             btnFlap = new Button { Name = "btnFlap", Content = imgFlap };
             btnFlap.Click += btnFlap_Click;
             pnlBtnFlap = new DockPanel { Name = "pnlBtnFlap" };
             pnlBtnFlap.Children.Add(btnFlap);
+            pnlBtnFlap.Children.Add(new TextBlock { Text = "FLAP COOLER", VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(8, 0, 0, 0) });
 
-            pnlButton = new StackPanel { Name = "pnlButton" };
+            pnlButton = new StackPanel { Name = "pnlButton", IsEnabled = false };
             AddChildren(pnlButton, pnlBtnBurner, pnlBtnCooling, pnlBtnAgitator, pnlBtnLamp, pnlBtnHopper, pnlBtnDrum, pnlBtnFlap);
 
             // progress charts
             SerProg = new RowSeries { Name = "SerProg" };
-            secProg = new AxisSection { Name = "secProg" };
-            txtProg1 = new VisualElement { Name = "txtProg1" };
-            txtProg2 = new VisualElement { Name = "txtProg2" };
-            txtProg3 = new VisualElement { Name = "txtProg3" };
+            secProg = new AxisSection { Name = "secProg", Fill = new SolidColorBrush(Color.FromArgb(0x30, 0, 0, 0)) };
+            txtProg1 = new VisualElement { Name = "txtProg1", UIElement = new TextBlock { Text = "Drying", FontSize = 11 } };
+            txtProg2 = new VisualElement { Name = "txtProg2", UIElement = new TextBlock { Text = "Maillard", FontSize = 11 } };
+            txtProg3 = new VisualElement { Name = "txtProg3", UIElement = new TextBlock { Text = "Development", FontSize = 11 } };
             var chartProg = new CartesianChart
             {
                 Series = new SeriesCollection { SerProg },
-                AxisX = new AxesCollection { new Axis { Sections = new SectionsCollection { secProg } } },
+                AxisX = new AxesCollection { new Axis { MinValue = 0, ShowLabels = false, Sections = new SectionsCollection { secProg } } },
+                AxisY = new AxesCollection { new Axis { MinValue = -1, MaxValue = 1, ShowLabels = false } },
                 VisualElements = new VisualElementsCollection { txtProg1, txtProg2, txtProg3 }
             };
-            grdTopChart1 = new Grid { Name = "grdTopChart1" };
+            grdTopChart1 = new Grid { Name = "grdTopChart1", Height = 28 };
             grdTopChart1.Children.Add(chartProg);
 
-            secProg1 = new AxisSection { Name = "secProg1" };
-            secProg2 = new AxisSection { Name = "secProg2" };
-            secProg3 = new AxisSection { Name = "secProg3" };
+            secProg1 = new AxisSection { Name = "secProg1", Fill = new SolidColorBrush(Color.FromArgb(0x40, 0xFF, 0xD5, 0x4F)) };
+            secProg2 = new AxisSection { Name = "secProg2", Fill = new SolidColorBrush(Color.FromArgb(0x40, 0xFF, 0x8A, 0x65)) };
+            secProg3 = new AxisSection { Name = "secProg3", Fill = new SolidColorBrush(Color.FromArgb(0x40, 0x8D, 0x6E, 0x63)) };
             txtMin1 = new TextBlock { Name = "txtMin1" };
             txtPer1 = new TextBlock { Name = "txtPer1" };
             visProg1 = new VisualElement { Name = "visProg1", UIElement = NewStack(txtMin1, txtPer1) };
@@ -462,37 +474,44 @@ namespace DORVOLOR
             visProg3 = new VisualElement { Name = "visProg3", UIElement = NewStack(txtMin3, txtPer3) };
             var chartPhases = new CartesianChart
             {
-                AxisX = new AxesCollection { new Axis { Sections = new SectionsCollection { secProg1, secProg2, secProg3 } } },
+                AxisX = new AxesCollection { new Axis { MinValue = 0, ShowLabels = false, Sections = new SectionsCollection { secProg1, secProg2, secProg3 } } },
+                AxisY = new AxesCollection { new Axis { MinValue = -1, MaxValue = 1, ShowLabels = false } },
                 VisualElements = new VisualElementsCollection { visProg1, visProg2, visProg3 }
             };
-            grdTopChart2 = new Grid { Name = "grdTopChart2" };
+            grdTopChart2 = new Grid { Name = "grdTopChart2", Height = 40 };
             grdTopChart2.Children.Add(chartPhases);
 
             // roast event buttons
-            btnCharge = new Button { Name = "btnCharge" };
+            btnCharge = new Button { Name = "btnCharge", Content = "CHARGE", IsEnabled = false, Height = 40, Margin = new Thickness(2) };
+            Grid.SetColumn(btnCharge, 0);
             btnCharge.Click += btnCharge_Click;
-            btnDryEnd = new Button { Name = "btnDryEnd" };
+            btnDryEnd = new Button { Name = "btnDryEnd", Content = "DRY END", IsEnabled = false, Height = 40, Margin = new Thickness(2) };
+            Grid.SetColumn(btnDryEnd, 1);
             btnDryEnd.Click += btnDryEnd_Click;
-            btnCrack1 = new Button { Name = "btnCrack1" };
+            btnCrack1 = new Button { Name = "btnCrack1", Content = "1ST CRACK", IsEnabled = false, Height = 40, Margin = new Thickness(2) };
+            Grid.SetColumn(btnCrack1, 2);
             btnCrack1.Click += btnCrack1_Click;
-            btnCrack2 = new Button { Name = "btnCrack2" };
+            btnCrack2 = new Button { Name = "btnCrack2", Content = "2ND CRACK", IsEnabled = false, Height = 40, Margin = new Thickness(2) };
+            Grid.SetColumn(btnCrack2, 3);
             btnCrack2.Click += btnCrack2_Click;
-            btnDrop = new Button { Name = "btnDrop" };
+            btnDrop = new Button { Name = "btnDrop", Content = "DROP", IsEnabled = false, Height = 40, Margin = new Thickness(2) };
+            Grid.SetColumn(btnDrop, 4);
             btnDrop.Click += btnDrop_Click;
             pnlEvent = new Grid { Name = "pnlEvent" };
+            for (int i = 0; i < 5; i++) pnlEvent.ColumnDefinitions.Add(new ColumnDefinition());
             AddChildren(pnlEvent, btnCharge, btnDryEnd, btnCrack1, btnCrack2, btnDrop);
 
             // main chart
-            SerRORb = new LineSeries { Name = "SerRORb" };
+            SerRORb = new LineSeries { Name = "SerRORb", ScalesYAt = 1 };
             SerBTb = new LineSeries { Name = "SerBTb" };
             SerETb = new LineSeries { Name = "SerETb" };
             SerBurnerb = new StepLineSeries { Name = "SerBurnerb" };
             SerDamperb = new StepLineSeries { Name = "SerDamperb" };
             SerDrumb = new StepLineSeries { Name = "SerDrumb" };
-            serPredRor = new LineSeries { Name = "serPredRor" };
+            serPredRor = new LineSeries { Name = "serPredRor", ScalesYAt = 1 };
             serPredBt = new LineSeries { Name = "serPredBt" };
             serPredEt = new LineSeries { Name = "serPredEt" };
-            SerROR = new LineSeries { Name = "SerROR" };
+            SerROR = new LineSeries { Name = "SerROR", ScalesYAt = 1 };
             SerBT = new LineSeries { Name = "SerBT" };
             SerET = new LineSeries { Name = "SerET" };
             SerBurner = new StepLineSeries { Name = "SerBurner" };
@@ -500,9 +519,9 @@ namespace DORVOLOR
             SerDrum = new StepLineSeries { Name = "SerDrum" };
 
             sepChartX = new LiveCharts.Wpf.Separator { Name = "sepChartX" };
-            axisX = new Axis { Name = "axisX", Separator = sepChartX };
+            axisX = new Axis { Name = "axisX", Separator = sepChartX, MinValue = 0, MaxValue = 17 };
             sepChartY = new LiveCharts.Wpf.Separator { Name = "sepChartY" };
-            axisY = new Axis { Name = "axisY", Separator = sepChartY };
+            axisY = new Axis { Name = "axisY", Separator = sepChartY, MinValue = 0, MaxValue = 250 };
 
             txtChargeValb = new TextBlock { Name = "txtChargeValb" };
             txtChargeTimeb = new TextBlock { Name = "txtChargeTimeb" };
@@ -522,7 +541,7 @@ namespace DORVOLOR
             AddChildren(pnlDryEndb, txtDryEndValb, txtDryEndTimeb);
             visDryEndb = new VisualElement { Name = "visDryEndb", UIElement = pnlDryEndb };
 
-            lineDryend = new StackPanel { Name = "lineDryend" };
+            lineDryend = new StackPanel { Name = "lineDryend", Width = 1, Height = 60, Background = Brushes.Gray };
             visLineDryend = new VisualElement { Name = "visLineDryend", UIElement = lineDryend };
 
             txtCrack1Valb = new TextBlock { Name = "txtCrack1Valb" };
@@ -531,7 +550,7 @@ namespace DORVOLOR
             AddChildren(pnlCrack1b, txtCrack1Valb, txtCrack1Timeb);
             visCrack1b = new VisualElement { Name = "visCrack1b", UIElement = pnlCrack1b };
 
-            lineCrack1 = new StackPanel { Name = "lineCrack1" };
+            lineCrack1 = new StackPanel { Name = "lineCrack1", Width = 1, Height = 60, Background = Brushes.Gray };
             visLineCrack1 = new VisualElement { Name = "visLineCrack1", UIElement = lineCrack1 };
 
             txtCrack2Valb = new TextBlock { Name = "txtCrack2Valb" };
@@ -546,7 +565,7 @@ namespace DORVOLOR
             AddChildren(pnlDropb, txtDropValb, txtDropTimeb);
             visDropb = new VisualElement { Name = "visDropb", UIElement = pnlDropb };
 
-            lineDrop = new StackPanel { Name = "lineDrop" };
+            lineDrop = new StackPanel { Name = "lineDrop", Width = 1, Height = 60, Background = Brushes.Gray };
             visLineDrop = new VisualElement { Name = "visLineDrop", UIElement = lineDrop };
 
             txtEndCoolValb = new TextBlock { Name = "txtEndCoolValb" };
@@ -599,9 +618,9 @@ namespace DORVOLOR
 
             rotate = new RotateTransform();
             predRotate = new Image { Name = "predRotate", RenderTransform = rotate };
-            myrect = new System.Windows.Shapes.Ellipse { Name = "myrect" };
-            txtVisPred = new TextBlock { Name = "txtVisPred" };
-            visPred = new Grid { Name = "visPred" };
+            myrect = new System.Windows.Shapes.Ellipse { Name = "myrect", Width = 10, Height = 10, Fill = Brushes.Orange };
+            txtVisPred = new TextBlock { Name = "txtVisPred", Margin = new Thickness(0, -28, 0, 0) };
+            visPred = new Grid { Name = "visPred", Visibility = Visibility.Collapsed };
             AddChildren(visPred, predRotate, myrect, txtVisPred);
             visPred_ = new VisualElement { Name = "visPred_", UIElement = visPred };
 
@@ -625,7 +644,7 @@ namespace DORVOLOR
                     SerROR, SerBT, SerET, SerBurner, SerDamper, SerDrum
                 },
                 AxisX = new AxesCollection { axisX },
-                AxisY = new AxesCollection { axisY },
+                AxisY = new AxesCollection { axisY, new Axis { Name = "axisRor", MinValue = -60, MaxValue = 60 } }, // AxisY[1]: RoR (°C/min)
                 VisualElements = new VisualElementsCollection
                 {
                     visChargeb, visTPb, visDryEndb, visLineDryend, visCrack1b, visLineCrack1, visCrack2b, visDropb, visLineDrop, visEndCoolb,
@@ -637,7 +656,7 @@ namespace DORVOLOR
             Mychart.MouseEnter += Mychart_MouseEnter;
             Mychart.MouseLeave += Mychart_MouseLeave;
 
-            CrosshairCanvas = new Canvas { Name = "CrosshairCanvas" };
+            CrosshairCanvas = new Canvas { Name = "CrosshairCanvas", Visibility = Visibility.Collapsed, IsHitTestVisible = false };
             ChartContainerGrid = new Grid { Name = "ChartContainerGrid" };
             AddChildren(ChartContainerGrid, Mychart, CrosshairCanvas);
 
@@ -660,14 +679,20 @@ namespace DORVOLOR
             txtPropSpeed = new TextBlock { Name = "txtPropSpeed" };
             txtPropNote = new TextBlock { Name = "txtPropNote" };
             angleBtnProp = new RotateTransform();
-            btnShowProp = new Button { Name = "btnShowProp", RenderTransform = angleBtnProp };
+            btnShowProp = new Button { Name = "btnShowProp", RenderTransform = angleBtnProp, RenderTransformOrigin = new Point(0.5, 0.5), Content = "◀", Width = 28, Visibility = Visibility.Collapsed };
             btnShowProp.Click += btnShowProp_Click;
             var pnlPropContent = NewStack(
-                txtPropDate, txtPropBatch, txtPropBeans, txtPropCrop, txtPropWeight, txtPropVolume,
-                txtPropDensity, txtPropMoisture, txtPropColor, txtPropOrganization, txtPropOperator,
-                txtPropMachine, txtPropModel, txtPropHeating, txtPropPressure, txtPropSpeed, txtPropNote,
-                btnShowProp);
-            pnlPropb = new MaterialDesignThemes.Wpf.ColorZone { Name = "pnlPropb", Content = pnlPropContent };
+                Labeled("Date", txtPropDate), Labeled("Batch", txtPropBatch), Labeled("Beans", txtPropBeans), Labeled("Crop", txtPropCrop),
+                Labeled("Weight", txtPropWeight), Labeled("Volume", txtPropVolume), Labeled("Density", txtPropDensity),
+                Labeled("Moisture", txtPropMoisture), Labeled("Color", txtPropColor), Labeled("Organization", txtPropOrganization),
+                Labeled("Operator", txtPropOperator), Labeled("Machine", txtPropMachine), Labeled("Model", txtPropModel),
+                Labeled("Heating", txtPropHeating), Labeled("Pressure", txtPropPressure), Labeled("Speed", txtPropSpeed), Labeled("Note", txtPropNote));
+            txtPropNote.TextWrapping = TextWrapping.Wrap;
+            pnlPropb = new MaterialDesignThemes.Wpf.ColorZone
+            {
+                Name = "pnlPropb", Content = pnlPropContent, Width = 240, Padding = new Thickness(8), Visibility = Visibility.Collapsed,
+                Background = new SolidColorBrush(Color.FromArgb(0xE0, 0x30, 0x30, 0x30)), Foreground = Brushes.White
+            };
 
             // logo
             mnuHideLogo = new MenuItem { Name = "mnuHideLogo" };
@@ -682,30 +707,34 @@ namespace DORVOLOR
             mnuLogo.Items.Add(mnuResetLogo);
 
             imgLogo = new Image { Name = "imgLogo" };
-            txtYourLogo = new TextBlock { Name = "txtYourLogo" };
+            txtYourLogo = new TextBlock { Name = "txtYourLogo", Text = "YOUR LOGO", FontSize = 18, FontWeight = FontWeights.Bold, VerticalAlignment = VerticalAlignment.Center };
             grdYourLogo = new Grid { Name = "grdYourLogo" };
             grdYourLogo.Children.Add(txtYourLogo);
-            btnImgLogo = new Button { Name = "btnImgLogo" };
+            btnImgLogo = new Button { Name = "btnImgLogo", Background = Brushes.Transparent, BorderThickness = new Thickness(0), ToolTip = "Change logo" };
             btnImgLogo.Click += mnuChangeLogo_Click;
-            grdLogo = new Grid { Name = "grdLogo", ContextMenu = mnuLogo };
+            mnuHideLogo.Header = "Hide logo";
+            mnuShowLogo.Header = "Show logo";
+            mnuResetLogo.Header = "Reset logo";
+            grdLogo = new Grid { Name = "grdLogo", ContextMenu = mnuLogo, Width = 140, Height = 40 };
             AddChildren(grdLogo, imgLogo, grdYourLogo, btnImgLogo);
 
             angleBtnLogo = new RotateTransform();
-            btnShowLogo = new Button { Name = "btnShowLogo", RenderTransform = angleBtnLogo };
+            btnShowLogo = new Button { Name = "btnShowLogo", RenderTransform = angleBtnLogo, RenderTransformOrigin = new Point(0.5, 0.5), Content = "◀", Width = 28 };
             btnShowLogo.Click += btnShowLogo_Click;
+            AddChildren(pnlLogo, grdLogo, btnShowLogo);
 
             // indicators
-            borBuzzOff = new Border { Name = "borBuzzOff" };
-            borBuzzOn = new Border { Name = "borBuzzOn" };
-            pnlBuzzer = new StackPanel { Name = "pnlBuzzer" };
+            borBuzzOff = new Border { Name = "borBuzzOff", Child = Indicator("BUZZER"), Background = Brushes.DimGray };
+            borBuzzOn = new Border { Name = "borBuzzOn", Child = Indicator("BUZZER"), Background = Brushes.OrangeRed, Visibility = Visibility.Collapsed };
+            pnlBuzzer = new StackPanel { Name = "pnlBuzzer", Visibility = Visibility.Collapsed };
             AddChildren(pnlBuzzer, borBuzzOff, borBuzzOn);
 
-            borWarnOn = new Border { Name = "borWarnOn" };
-            borWarnOff = new Border { Name = "borWarnOff" };
-            pnlWarning = new StackPanel { Name = "pnlWarning" };
+            borWarnOn = new Border { Name = "borWarnOn", Child = Indicator("WARNING"), Background = Brushes.Red, Visibility = Visibility.Collapsed };
+            borWarnOff = new Border { Name = "borWarnOff", Child = Indicator("WARNING"), Background = Brushes.DimGray };
+            pnlWarning = new StackPanel { Name = "pnlWarning", Visibility = Visibility.Collapsed };
             AddChildren(pnlWarning, borWarnOn, borWarnOff);
 
-            txtMachine = new TextBlock { Name = "txtMachine" };
+            txtMachine = new TextBlock { Name = "txtMachine", FontWeight = FontWeights.Bold, VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(8, 0, 8, 0) };
 
             // analog sliders
             lblAna4 = new TextBlock { Name = "lblAna4" };
@@ -715,7 +744,11 @@ namespace DORVOLOR
             sldAna4 = new Slider { Name = "sldAna4" };
             sldAna4.PreviewMouseDown += sldAna4_PreviewMouseDown;
             sldAna4.PreviewMouseUp += sldAna4_PreviewMouseUp;
-            pnlAna4 = new DockPanel { Name = "pnlAna4" };
+            pnlAna4 = new DockPanel { Name = "pnlAna4", Margin = new Thickness(0, 4, 0, 4) };
+            borLblBurner.Width = 90;
+            txtAna4.Width = 40;
+            txtAna4.TextAlignment = TextAlignment.Right;
+            DockPanel.SetDock(txtAna4, Dock.Right);
             AddChildren(pnlAna4, borLblBurner, txtAna4, sldAna4);
 
             lblAna3 = new TextBlock { Name = "lblAna3" };
@@ -725,7 +758,11 @@ namespace DORVOLOR
             sldAna3 = new Slider { Name = "sldAna3" };
             sldAna3.PreviewMouseDown += sldAna3_PreviewMouseDown;
             sldAna3.PreviewMouseUp += sldAna3_PreviewMouseUp;
-            pnlAna3 = new DockPanel { Name = "pnlAna3" };
+            pnlAna3 = new DockPanel { Name = "pnlAna3", Margin = new Thickness(0, 4, 0, 4) };
+            borLblDamper.Width = 90;
+            txtAna3.Width = 40;
+            txtAna3.TextAlignment = TextAlignment.Right;
+            DockPanel.SetDock(txtAna3, Dock.Right);
             AddChildren(pnlAna3, borLblDamper, txtAna3, sldAna3);
 
             lblAna2 = new TextBlock { Name = "lblAna2" };
@@ -734,7 +771,11 @@ namespace DORVOLOR
             sldAna2 = new Slider { Name = "sldAna2" };
             sldAna2.PreviewMouseDown += sldAna2_PreviewMouseDown;
             sldAna2.PreviewMouseUp += sldAna2_PreviewMouseUp;
-            pnlAna2 = new DockPanel { Name = "pnlAna2" };
+            pnlAna2 = new DockPanel { Name = "pnlAna2", Margin = new Thickness(0, 4, 0, 4) };
+            borLblSvBt.Width = 90;
+            txtAna2.Width = 40;
+            txtAna2.TextAlignment = TextAlignment.Right;
+            DockPanel.SetDock(txtAna2, Dock.Right);
             AddChildren(pnlAna2, borLblSvBt, txtAna2, sldAna2);
 
             lblAna1 = new TextBlock { Name = "lblAna1" };
@@ -743,59 +784,147 @@ namespace DORVOLOR
             sldAna1 = new Slider { Name = "sldAna1" };
             sldAna1.PreviewMouseDown += sldAna1_PreviewMouseDown;
             sldAna1.PreviewMouseUp += sldAna1_PreviewMouseUp;
-            pnlAna1 = new DockPanel { Name = "pnlAna1" };
+            pnlAna1 = new DockPanel { Name = "pnlAna1", Margin = new Thickness(0, 4, 0, 4) };
+            borLblSvEt.Width = 90;
+            txtAna1.Width = 40;
+            txtAna1.TextAlignment = TextAlignment.Right;
+            DockPanel.SetDock(txtAna1, Dock.Right);
             AddChildren(pnlAna1, borLblSvEt, txtAna1, sldAna1);
 
-            pnlSlider = new Grid { Name = "pnlSlider" };
+            pnlSlider = new Grid { Name = "pnlSlider", IsEnabled = false };
             AddChildren(pnlSlider, pnlAna4, pnlAna3, pnlAna2, pnlAna1);
-
-            // side menu
-            btnMenuHide = new Button { Name = "btnMenuHide" };
-            btnMenuHide.Click += btnMenuHide_Click;
-            txtVersion = new TextBlock { Name = "txtVersion" };
-            lsvMenu = new ListView { Name = "lsvMenu" };
-            lsvMenu.SelectionChanged += lsvMenu_SelectionChanged;
-            lsvSampleLog = new ListView { Name = "lsvSampleLog" };
-            lsvSampleLog.SelectionChanged += lsvSampleLog_SelectionChanged;
-            lsvRecent = new ListView { Name = "lsvRecent" };
-            lsvRecent.SelectionChanged += lsvRecent_SelectionChanged;
-            Toggle = new System.Windows.Controls.Primitives.ToggleButton { Name = "Toggle" };
-            Toggle.Checked += Toggle_Checked;
-            Toggle.Unchecked += Toggle_Unchecked;
-            btnAppstore = new Button { Name = "btnAppstore" };
-            btnAppstore.Click += btnAppstore_Click;
-            btnGplay = new Button { Name = "btnGplay" };
-            btnGplay.Click += btnGplay_Click;
-            grdMenu = new Grid { Name = "grdMenu" };
-            AddChildren(grdMenu, btnMenuHide, txtVersion, lsvMenu, lsvSampleLog, lsvRecent, Toggle, btnAppstore, btnGplay);
             for (int i = 0; i < 4; i++)
             {
-                var btnLink = new Button();
-                btnLink.Click += btnLinkNor_Click;
-                grdMenu.Children.Add(btnLink);
+                pnlSlider.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+                Grid.SetRow(pnlSlider.Children[i], i);
             }
 
-            pnlSideMenu = new DockPanel { Name = "pnlSideMenu" };
+            // side menu
+            btnMenuHide = new Button { Name = "btnMenuHide", Content = "☰", Width = 40, HorizontalAlignment = HorizontalAlignment.Left };
+            btnMenuHide.Click += btnMenuHide_Click;
+            txtVersion = new TextBlock { Name = "txtVersion", Margin = new Thickness(8) };
+            lsvMenu = new ListView { Name = "lsvMenu", Background = Brushes.Transparent, Foreground = Brushes.White, BorderThickness = new Thickness(0) };
+            // urutan dipakai lsvMenu_SelectionChanged dan Ctrl+N/O/S
+            foreach (var item in new[] { "NEW", "OPEN", "SAVE", "SETTINGS", "SUPPORT", "TUTORIAL", "HELP", "PRICELIST" })
+                lsvMenu.Items.Add(item);
+            lsvMenu.SelectionChanged += lsvMenu_SelectionChanged;
+            lsvSampleLog = new ListView { Name = "lsvSampleLog", Background = Brushes.Transparent, BorderThickness = new Thickness(0) };
+            lsvSampleLog.SelectionChanged += lsvSampleLog_SelectionChanged;
+            lsvRecent = new ListView { Name = "lsvRecent", Background = Brushes.Transparent, BorderThickness = new Thickness(0) };
+            lsvRecent.SelectionChanged += lsvRecent_SelectionChanged;
+            Toggle = new System.Windows.Controls.Primitives.ToggleButton { Name = "Toggle", Content = "DARK THEME" };
+            Toggle.Checked += Toggle_Checked;
+            Toggle.Unchecked += Toggle_Unchecked;
+            btnAppstore = new Button { Name = "btnAppstore", Content = "APP STORE" };
+            btnAppstore.Click += btnAppstore_Click;
+            btnGplay = new Button { Name = "btnGplay", Content = "GOOGLE PLAY" };
+            btnGplay.Click += btnGplay_Click;
+            grdMenu = new Grid { Name = "grdMenu", Visibility = Visibility.Collapsed };
+            var pnlMenu = NewStack(btnMenuHide, txtVersion, lsvMenu, MenuHeader("SAMPLE LOG"), lsvSampleLog, MenuHeader("RECENT"), lsvRecent, Toggle, btnAppstore, btnGplay);
+            var links = new (string Caption, RoutedEventHandler Click)[]
+            {
+                ("ROASTER SITE", btnLinkNor_Click), ("VENDOR SITE", btnLinkHome_Click), ("CHECK UPDATE", btnLinkCek_Click), ("HELP", btnLinkHelp_Click)
+            };
+            for (int i = 0; i < 4; i++)
+            {
+                var btnLink = new Button { Content = links[i].Caption };
+                btnLink.Click += links[i].Click;
+                pnlMenu.Children.Add(btnLink);
+            }
+            var borMenu = new Border
+            {
+                Width = 300, Padding = new Thickness(8), Background = new SolidColorBrush(Color.FromRgb(0x20, 0x20, 0x20)),
+                Child = new ScrollViewer { Content = pnlMenu, Foreground = Brushes.White, VerticalScrollBarVisibility = ScrollBarVisibility.Auto }
+            };
+
+            // klik di luar menu menutup menu
+            pnlSideMenu = new DockPanel { Name = "pnlSideMenu", Background = new SolidColorBrush(Color.FromArgb(0x80, 0, 0, 0)) };
             pnlSideMenu.MouseDown += pnlSideMenu_MouseDown;
+            grdMenu.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+            grdMenu.ColumnDefinitions.Add(new ColumnDefinition());
+            Grid.SetColumn(pnlSideMenu, 1);
+            AddChildren(grdMenu, borMenu, pnlSideMenu);
 
             // licence agreement
-            btnOkEula = new Button { Name = "btnOkEula" };
+            btnOkEula = new Button { Name = "btnOkEula", Content = "OK", Width = 100, IsEnabled = false, HorizontalAlignment = HorizontalAlignment.Right };
             btnOkEula.Click += btnOkEula_Click;
-            chkAgree = new CheckBox { Name = "chkAgree" };
+            chkAgree = new CheckBox { Name = "chkAgree", Content = "I have read and agree to the License Agreement", Foreground = Brushes.White, Margin = new Thickness(0, 8, 0, 8) };
             chkAgree.Checked += chkAgree_Checked;
             chkAgree.Unchecked += chkAgree_Unchecked;
-            txtEula = new TextBox { Name = "txtEula" };
-            grdEula = new Grid { Name = "grdEula" };
-            AddChildren(grdEula, btnOkEula, chkAgree, txtEula);
+            txtEula = new TextBox
+            {
+                Name = "txtEula", IsReadOnly = true, TextWrapping = TextWrapping.Wrap, Height = 400,
+                VerticalScrollBarVisibility = ScrollBarVisibility.Auto
+            };
+            grdEula = new Grid { Name = "grdEula", Visibility = Visibility.Collapsed, Background = new SolidColorBrush(Color.FromArgb(0xC0, 0, 0, 0)) };
+            grdEula.Children.Add(new Border
+            {
+                Width = 640, Padding = new Thickness(16), VerticalAlignment = VerticalAlignment.Center,
+                Background = new SolidColorBrush(Color.FromRgb(0x30, 0x30, 0x30)),
+                Child = NewStack(new TextBlock { Text = "LICENSE AGREEMENT", FontSize = 18, FontWeight = FontWeights.Bold, Foreground = Brushes.White, Margin = new Thickness(0, 0, 0, 8) },
+                                                            txtEula, chkAgree, btnOkEula)
+            });
 
-            AddChildren(root,
-                btnMenuShow, pnlLogo, btnStart, btnStop, btnAutoEvents, btnAutoEventsRun, btnConnect, btnDisconnect, pnlLinks,
-                txtTimeCool, txtTimeDev, txtTime2, txtTime1, txtPrefDryend, txtPrefCrack1, txtTimeDryend, txtTimeCrack1,
-                btnAiLang, canMain, txtNotif,
-                txtSingleorigin, txtCap, txtChargeTemp, txtDropTemp, txtDuration, txtDevelop, txtOperator, txtType, txtET, txtBT, txtROR,
+            // layout: top bar, ticker, then readouts | charts | switches and sliders; menu and licence cover the window
+            Title = "DORVOLOR Ai+ - Roast Log";
+            Width = 1366;
+            Height = 800;
+            WindowStartupLocation = WindowStartupLocation.CenterScreen;
+
+            var btnCapture = new Button { Content = "CAPTURE" };
+            btnCapture.Click += btnCapture_Click;
+            var topBar = new DockPanel { Margin = new Thickness(4) };
+            var pnlTopRight = new StackPanel { Orientation = Orientation.Horizontal };
+            AddChildren(pnlTopRight, pnlBuzzer, pnlWarning, pnlLinks, btnCapture);
+            DockPanel.SetDock(pnlTopRight, Dock.Right);
+            AddChildren(topBar, pnlTopRight, btnMenuShow, pnlLogo,
+                Overlap(btnConnect, btnDisconnect), Overlap(btnStart, btnStop), Overlap(btnAutoEvents, btnAutoEventsRun),
+                btnAiLang, txtMachine);
+            foreach (FrameworkElement child in topBar.Children) DockPanel.SetDock(child, child == pnlTopRight ? Dock.Right : Dock.Left);
+            foreach (var panel in new Panel[] { pnlTopRight, pnlLinks })
+                foreach (FrameworkElement child in panel.Children) child.Margin = new Thickness(2, 0, 2, 0);
+
+            var pnlLeft = NewStack(
+                Labeled("BT", txtBT), Labeled("ET", txtET), Labeled("RoR", txtROR),
+                Labeled("PREHEAT", txtTime1), Labeled("ROAST", txtTime2), Labeled("DEVELOP", txtTimeDev), Labeled("COOLING", txtTimeCool),
+                Labeled("DRY END", NewStack(txtPrefDryend, txtTimeDryend)), Labeled("1ST CRACK", NewStack(txtPrefCrack1, txtTimeCrack1)),
                 panExtraInput1, panExtraInput2, panExtraInput3, panExtraInput4,
-                btnReset, pnlButton, grdTopChart1, grdTopChart2, pnlEvent, ChartContainerGrid, pnlPropb,
-                grdLogo, btnShowLogo, pnlBuzzer, pnlWarning, txtMachine, pnlSlider, grdMenu, pnlSideMenu, grdEula);
+                Labeled("BEANS", txtSingleorigin), Labeled("WEIGHT", txtCap), Labeled("CHARGE TEMP", txtChargeTemp), Labeled("DROP TEMP", txtDropTemp),
+                Labeled("DURATION", txtDuration), Labeled("DEVELOPMENT", txtDevelop), Labeled("OPERATOR", txtOperator), Labeled("MODEL", txtType));
+            pnlLeft.Margin = new Thickness(8);
+            foreach (var pan in new[] { panExtraInput1, panExtraInput2, panExtraInput3, panExtraInput4 }) pan.Margin = new Thickness(0, 4, 0, 4);
+
+            // chart area: phase charts, main chart with the properties panel over its right side, event buttons
+            var grdCenter = new Grid();
+            foreach (var h in new[] { GridLength.Auto, GridLength.Auto, new GridLength(1, GridUnitType.Star), GridLength.Auto })
+                grdCenter.RowDefinitions.Add(new RowDefinition { Height = h });
+            pnlPropb.HorizontalAlignment = HorizontalAlignment.Right;
+            btnShowProp.HorizontalAlignment = HorizontalAlignment.Right;
+            btnShowProp.VerticalAlignment = VerticalAlignment.Top;
+            AddChildren(grdCenter, grdTopChart1, grdTopChart2, ChartContainerGrid, pnlPropb, btnShowProp, pnlEvent);
+            Grid.SetRow(grdTopChart2, 1);
+            foreach (var e in new UIElement[] { ChartContainerGrid, pnlPropb, btnShowProp }) Grid.SetRow(e, 2);
+            Grid.SetRow(pnlEvent, 3);
+
+            var pnlRight = NewStack(pnlButton, pnlSlider, btnReset);
+            pnlRight.Margin = new Thickness(8);
+            foreach (FrameworkElement sw in pnlButton.Children) sw.Margin = new Thickness(0, 2, 0, 2);
+
+            var grdMain = new Grid();
+            grdMain.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(230) });
+            grdMain.ColumnDefinitions.Add(new ColumnDefinition());
+            grdMain.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(280) });
+            AddChildren(grdMain, new ScrollViewer { Content = pnlLeft, VerticalScrollBarVisibility = ScrollBarVisibility.Auto }, grdCenter, pnlRight);
+            Grid.SetColumn(grdCenter, 1);
+            Grid.SetColumn(pnlRight, 2);
+
+            root.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            root.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            root.RowDefinitions.Add(new RowDefinition());
+            AddChildren(root, topBar, canMain, grdMain, grdMenu, grdEula);
+            Grid.SetRow(canMain, 1);
+            Grid.SetRow(grdMain, 2);
+            foreach (var overlay in new UIElement[] { grdMenu, grdEula }) Grid.SetRowSpan(overlay, 3);
 
             Content = root;
         }
@@ -814,5 +943,27 @@ namespace DORVOLOR
             AddChildren(panel, children);
             return panel;
         }
+
+        // caption on the left, the element beside it
+        private static DockPanel Labeled(string caption, UIElement element)
+        {
+            var panel = new DockPanel { Margin = new Thickness(0, 2, 0, 2) };
+            AddChildren(panel, new TextBlock { Text = caption, Width = 90, Opacity = 0.7, VerticalAlignment = VerticalAlignment.Center }, element);
+            return panel;
+        }
+
+        // two buttons in one place: the code shows one and hides the other
+        private static Grid Overlap(UIElement first, UIElement second)
+        {
+            var grid = new Grid { Margin = new Thickness(2, 0, 2, 0) };
+            AddChildren(grid, first, second);
+            return grid;
+        }
+
+        private static TextBlock Indicator(string text) =>
+            new TextBlock { Text = text, Foreground = Brushes.White, Margin = new Thickness(6, 2, 6, 2) };
+
+        private static TextBlock MenuHeader(string text) =>
+            new TextBlock { Text = text, FontWeight = FontWeights.Bold, Margin = new Thickness(8, 12, 0, 4) };
     }
 }

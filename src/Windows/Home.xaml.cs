@@ -34,6 +34,7 @@ namespace DORVOLOR
         private void btnInventory_Click(object sender, RoutedEventArgs e) => ShowWindow<InventoryWindow>("Inventory");
         private void btnComparator_Click(object sender, RoutedEventArgs e) => ShowWindow<comparatorWindow>("Comparator");
         private void btnExport_Click(object sender, RoutedEventArgs e) => ShowWindow<ExportWindow>("Export");
+        private void btnCupping_Click(object sender, RoutedEventArgs e) => ShowWindow<Cupping>("Cupping Note");
         private void btnPricelist_Click(object sender, RoutedEventArgs e) => ShowWindow<Pricelist>("Pricelist");
         private void btnFirmware_Click(object sender, RoutedEventArgs e) => ShowWindow<Firmware>("Update Firmware");
         private void btnLicenses_Click(object sender, RoutedEventArgs e) => ShowWindow<OpenSourceLicensesWindow>("Open Source Licenses");

@@ -35,6 +35,7 @@ namespace DORVOLOR
         private void btnComparator_Click(object sender, RoutedEventArgs e) => ShowWindow<comparatorWindow>("Comparator");
         private void btnExport_Click(object sender, RoutedEventArgs e) => ShowWindow<ExportWindow>("Export");
         private void btnCupping_Click(object sender, RoutedEventArgs e) => ShowWindow<Cupping>("Cupping Note");
+        private void btnFlavorWheel_Click(object sender, RoutedEventArgs e) => ShowWindow<CoffeeFlavorWheel>("Coffee Flavor Wheel");
         private void btnPricelist_Click(object sender, RoutedEventArgs e) => ShowWindow<Pricelist>("Pricelist");
         private void btnFirmware_Click(object sender, RoutedEventArgs e) => ShowWindow<Firmware>("Update Firmware");
         private void btnLicenses_Click(object sender, RoutedEventArgs e) => ShowWindow<OpenSourceLicensesWindow>("Open Source Licenses");

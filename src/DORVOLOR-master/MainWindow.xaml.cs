@@ -307,7 +307,7 @@ namespace DORVOLOR
       return nval;
     }
 
-    int FindCol(string[] cols, params string[] candidates)
+    internal static int FindCol(string[] cols, params string[] candidates)
     {
       if (cols == null) return -1;
       for (int i = 0; i < cols.Length; i++)

@@ -218,9 +218,9 @@ namespace DORVOLOR
 
         private static readonly string DocsFolder = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
         private static readonly string DorvolorRoot = System.IO.Path.Combine(DocsFolder, "DORVOLOR Ai+");
-        private static readonly string RoastlogFolder = System.IO.Path.Combine(DorvolorRoot, "Roastlog");
+        internal static readonly string RoastlogFolder = System.IO.Path.Combine(DorvolorRoot, "Roastlog");
        
-        private void AddToRecents(string filePath)
+        internal static void AddToRecents(string filePath)
         {
             if (string.IsNullOrWhiteSpace(filePath)) return;
 
@@ -434,7 +434,7 @@ namespace DORVOLOR
             return DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"); // gunakan format standar jika ingin parseable
         }
 
-        private static string SanitizeForFile(string s)
+        internal static string SanitizeForFile(string s)
         {
             var invalid = Path.GetInvalidFileNameChars();
             var clean = new string((s ?? "").Where(c => !invalid.Contains(c)).ToArray()).Trim();
@@ -442,7 +442,7 @@ namespace DORVOLOR
             return clean;
         }
 
-        private static string Shorten(string s, int maxLen, string fallback = "")
+        internal static string Shorten(string s, int maxLen, string fallback = "")
         {
             s = (s ?? "").Trim();
             if (string.IsNullOrWhiteSpace(s)) s = fallback;

@@ -30,6 +30,33 @@ namespace DORVOLOR
     /// </summary>
     public partial class MainWindow : Window
     {
+        // Nama kolom burner / damper / drum di roast log (juga bentuk lama); dipakai OpenFileLog dan ConvertWindow
+        internal static readonly string[] BurnerCols = {
+            "NILAI SLIDER A4",
+            "NILAI SLIDER BURNER",
+            "NILAI SLIDER MARKING BURNER",
+            "BURNER",
+            "SV_BURNER",
+            "BURNER(%)",
+            "NILAI BURNER"
+        };
+        internal static readonly string[] DamperCols = {
+            "NILAI SLIDER A3",
+            "NILAI SLIDER DAMPER",
+            "NILAI SLIDER AIRFLOW",
+            "NILAI SLIDER MARKING AIRFLOW",
+            "AIRFLOW",
+            "DAMPER",
+            "NILAI AIRFLOW",
+            "NILAI DAMPER"
+        };
+        internal static readonly string[] DrumCols = {
+            "NILAI SLIDER DRUM",
+            "DRUM",
+            "NILAI DRUM",
+            "DRUM(%)"
+        };
+
         private void OpenFileLog(string sfile)
         {
             if (string.IsNullOrWhiteSpace(sfile) || !File.Exists(sfile))
@@ -170,31 +197,9 @@ namespace DORVOLOR
                         }
                         if (vals != null && vals[0].ToLower() == "time")
                         {
-                            if (c_Burner < 0) c_Burner = FindCol(vals, new[] {
-                                "NILAI SLIDER A4",
-                                "NILAI SLIDER BURNER",
-                                "NILAI SLIDER MARKING BURNER",
-                                "BURNER",
-                                "SV_BURNER",
-                                "BURNER(%)",
-                                "NILAI BURNER"
-                            });
-                            if (c_Damper < 0) c_Damper = FindCol(vals, new[] {
-                                "NILAI SLIDER A3",
-                                "NILAI SLIDER DAMPER",
-                                "NILAI SLIDER AIRFLOW",
-                                "NILAI SLIDER MARKING AIRFLOW",
-                                "AIRFLOW",
-                                "DAMPER",
-                                "NILAI AIRFLOW",
-                                "NILAI DAMPER"
-                            });
-                            if (c_Drum < 0) c_Drum = FindCol(vals, new[] {
-                                "NILAI SLIDER DRUM",
-                                "DRUM",
-                                "NILAI DRUM",
-                                "DRUM(%)"
-                            });
+                            if (c_Burner < 0) c_Burner = FindCol(vals, BurnerCols);
+                            if (c_Damper < 0) c_Damper = FindCol(vals, DamperCols);
+                            if (c_Drum < 0) c_Drum = FindCol(vals, DrumCols);
                             int i = 0;
                             foreach (string val in vals)
                             {

@@ -36,6 +36,7 @@ namespace DORVOLOR
         private void btnExport_Click(object sender, RoutedEventArgs e) => ShowWindow<ExportWindow>("Export");
         private void btnCupping_Click(object sender, RoutedEventArgs e) => ShowWindow<Cupping>("Cupping Note");
         private void btnFlavorWheel_Click(object sender, RoutedEventArgs e) => ShowWindow<CoffeeFlavorWheel>("Coffee Flavor Wheel");
+        private void btnConvert_Click(object sender, RoutedEventArgs e) => ShowWindow<ConvertWindow>("Convert");
         private void btnPricelist_Click(object sender, RoutedEventArgs e) => ShowWindow<Pricelist>("Pricelist");
         private void btnFirmware_Click(object sender, RoutedEventArgs e) => ShowWindow<Firmware>("Update Firmware");
         private void btnLicenses_Click(object sender, RoutedEventArgs e) => ShowWindow<OpenSourceLicensesWindow>("Open Source Licenses");

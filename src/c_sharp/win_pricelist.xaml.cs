@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Configuration;
 using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
@@ -145,7 +146,8 @@ namespace DORVOLOR
 
                 using (var http = new HttpClient { Timeout = TimeSpan.FromSeconds(20) })
                 {
-                    var json = await http.GetStringAsync(ApiUrl);
+                    // alamat pricelist: appSettings PricelistUrl (DORVOLOR.exe.config), kalau tidak ada pakai ApiUrl
+                    var json = await http.GetStringAsync(ConfigurationManager.AppSettings["PricelistUrl"] ?? ApiUrl);
                     var root = JArray.Parse(json);
 
                     _items.Clear();

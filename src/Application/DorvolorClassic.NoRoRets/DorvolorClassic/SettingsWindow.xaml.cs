@@ -468,7 +468,7 @@ namespace DORVOLOR
                 double sSec = ROR_SMOOTH_SEC_DEFAULT, sSlew = ROR_SLEW_PER_SEC_DEFAULT_DEFAULT, sSpan = ROR_DELTA_SPAN_BASE_DEFAULT;
                 try { sSec = setAll.SetRoastPref.ROR_SmoothSec; } catch { }
                 try { sSlew = setAll.SetRoastPref.ROR_SlewPerSec; } catch { }
-                try { sSpan = setAll.SetRoastPref.ROR_DeltaSpanBase; } catch { }
+                try { sSpan = setAll.SetRoastPref.ROR_DeltaSpanSec; } catch { }
 
                 // pilih berdasarkan Tag numerik, bukan Text
                 SelectComboByTag(cboRorSmoothSec,     sSec);
@@ -931,7 +931,7 @@ namespace DORVOLOR
             double span   = ROR_DELTA_SPAN_BASE_DEFAULT;
             try { smooth = MainWindow.AppWindow.SetRoastPref.ROR_SmoothSec; } catch { }
             try { slew   = MainWindow.AppWindow.SetRoastPref.ROR_SlewPerSec; } catch { }
-            try { span   = MainWindow.AppWindow.SetRoastPref.ROR_DeltaSpanBase; } catch { }
+            try { span   = MainWindow.AppWindow.SetRoastPref.ROR_DeltaSpanSec; } catch { }
 
             // Delta dan waktu RoR dari UI
             if (TryParseDouble(cboRorDelta?.Text, out var v10)) setAll.SetRoastPref.ROR_Delta = v10;
@@ -955,7 +955,7 @@ namespace DORVOLOR
 
             try { setAll.SetRoastPref.ROR_SmoothSec     = sSec;   } catch { }
             try { setAll.SetRoastPref.ROR_SlewPerSec    = sSlew;  } catch { }
-            try { setAll.SetRoastPref.ROR_DeltaSpanBase = sSpan;  } catch { }
+            try { setAll.SetRoastPref.ROR_DeltaSpanSec = sSpan;  } catch { }
 
             MainWindow.AppWindow.SaveSettings(setAll);
             MainWindow.AppWindow.LoadSettings();

@@ -908,7 +908,7 @@ namespace DORVOLOR
             grdMenu.Visibility = Visibility.Visible;
 
             var sb = TryFindResource("DrawerOpenStoryboard") as System.Windows.Media.Animation.Storyboard;
-            sb?.Begin();
+            sb?.Begin(this);
         }
 
         private void Drawer_ConsumeMouse(object sender, MouseButtonEventArgs e)
@@ -930,7 +930,7 @@ namespace DORVOLOR
                 // Kalau sebelumnya sudah terlanjur subscribe, lepas dulu
                 sb.Completed -= DrawerCloseStoryboard_Completed;
                 sb.Completed += DrawerCloseStoryboard_Completed;
-                sb.Begin();
+                sb.Begin(this);
             }
             else
             {

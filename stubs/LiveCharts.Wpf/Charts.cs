@@ -261,8 +261,11 @@ namespace LiveCharts.Wpf.Charts.Base
             dc.PushClip(new RectangleGeometry(plot));
             foreach (var section in AxisX.Where(a => a != null && a.Visibility == Visibility.Visible).Take(1).SelectMany(a => a.Sections))
                 if (section != null && section.Visibility == Visibility.Visible && section.Fill != null)
-                    dc.DrawRectangle(section.Fill, null, new Rect(new Point(ToScreenX(section.Value), plot.Top),
-                                                              new Point(ToScreenX(section.Value + section.SectionWidth), plot.Bottom)));
+                {
+                    // a section without width is drawn as a marker line
+                    double x1 = ToScreenX(section.Value), x2 = Math.Max(ToScreenX(section.Value + section.SectionWidth), x1 + 2);
+                    dc.DrawRectangle(section.Fill, null, new Rect(new Point(x1, plot.Top), new Point(x2, plot.Bottom)));
+                }
             for (int i = 0; i < AxisY.Count && i < rangesY.Count; i++)
                 foreach (var section in AxisY[i].Sections.Where(s => s != null && s.Visibility == Visibility.Visible && s.Fill != null))
                     dc.DrawRectangle(section.Fill, null, new Rect(new Point(plot.Left, ToScreenY(section.Value, i)),

@@ -323,6 +323,11 @@ namespace DORVOLOR
             {
                 vEvent.Val_Damper = txtAna3.Text;
             }
+
+            if (lblAna1.Text == "DRUM")
+            {
+                vEvent.Val_Drum = txtAna1.Text;
+            }
             vEvent.Val_ROR = "";
 
             if (Ev_Charge)

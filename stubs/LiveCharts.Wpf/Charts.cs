@@ -169,6 +169,7 @@ namespace LiveCharts.Wpf.Charts.Base
         private Rect plot = Rect.Empty;
         private Range rangeX;
         private readonly List<Range> rangesY = new List<Range>();
+        private Dictionary<Series, List<Point>> seriesPoints = new Dictionary<Series, List<Point>>();
 
         public SeriesCollection Series { get => series; set { series = value; ChartUpdates.Touch(); } }
         public AxesCollection AxisX { get => axisX; set { axisX = value; ChartUpdates.Touch(); } }
@@ -200,7 +201,7 @@ namespace LiveCharts.Wpf.Charts.Base
 
         private void Redraw()
         {
-            var data = VisibleSeries.ToDictionary(s => s, s => s.GetPoints());
+            var data = seriesPoints = VisibleSeries.ToDictionary(s => s, s => s.GetPoints());
 
             rangeX = GetRange(AxisX.FirstOrDefault(), data.Values.SelectMany(p => p).Select(p => p.X));
             rangesY.Clear();
@@ -280,9 +281,7 @@ namespace LiveCharts.Wpf.Charts.Base
             {
                 var brush = s?.Stroke ?? Palette[index % Palette.Length];
                 index++;
-                if (s == null || s.Visibility != Visibility.Visible || brush == null) continue;
-                var points = s.GetPoints();
-                if (points.Count == 0) continue;
+                if (s == null || !seriesPoints.TryGetValue(s, out var points) || points.Count == 0) continue;
                 int axis = YIndex(s);
 
                 var geometry = new StreamGeometry();

@@ -464,7 +464,7 @@ namespace DORVOLOR
                         Val1 = lstBTtemp[i0 - 2];
                         double ValD3 = Val0 - Val1;
 
-                        if (ValD3 > 0) lstBTdec.Clear();
+                        if (ValD3 > 0) { lstBTdec.Clear(); yCharge = 0; }
                         else
                         {
                             lstBTdec.Add(ValD3);

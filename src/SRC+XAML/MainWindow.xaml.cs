@@ -444,6 +444,8 @@ namespace DORVOLOR
                         pnlDropb.Visibility = Visibility.Visible;
                         txtDropTemp.Text = ce.Val_BT + " (°C)";
                         txtDuration.Text = ce.Time + " (Min)";
+                        if (pnlCrack1b.Visibility == Visibility.Visible) // waktu development hanya bila log ini punya 1ST CRACK
+                        {
                         string sFCT = txtCrack1Timeb.Text;
                         string sDRP = txtDropTimeb.Text;
                         string[] arrFCTr = sFCT.Split(':');
@@ -454,6 +456,8 @@ namespace DORVOLOR
                         string sMM = (diff / 60).ToString();
                         string sSS = (diff % 60).ToString();
                         txtDevelop.Text = sMM + ":" + sSS + " (Min)";
+                        }
+                        else txtDevelop.Text = "-";
                         txtRor3.Text = ce.Val_ROR;
                     }
                     vVal = String2Double(ce.Val_Burner);

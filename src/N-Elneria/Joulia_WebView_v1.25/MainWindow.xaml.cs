@@ -453,7 +453,7 @@ namespace DORVOLOR
             var chartProg = new CartesianChart
             {
                 Series = new SeriesCollection { SerProg },
-                AxisX = new AxesCollection { new Axis { MinValue = 0, ShowLabels = false, Sections = new SectionsCollection { secProg } } },
+                AxisX = new AxesCollection { new Axis { MinValue = 0, MaxValue = 17, ShowLabels = false, Sections = new SectionsCollection { secProg } } },
                 AxisY = new AxesCollection { new Axis { MinValue = -1, MaxValue = 1, ShowLabels = false } },
                 VisualElements = new VisualElementsCollection { txtProg1, txtProg2, txtProg3 }
             };
@@ -474,7 +474,7 @@ namespace DORVOLOR
             visProg3 = new VisualElement { Name = "visProg3", UIElement = NewStack(txtMin3, txtPer3) };
             var chartPhases = new CartesianChart
             {
-                AxisX = new AxesCollection { new Axis { MinValue = 0, ShowLabels = false, Sections = new SectionsCollection { secProg1, secProg2, secProg3 } } },
+                AxisX = new AxesCollection { new Axis { MinValue = 0, MaxValue = 17, ShowLabels = false, Sections = new SectionsCollection { secProg1, secProg2, secProg3 } } },
                 AxisY = new AxesCollection { new Axis { MinValue = -1, MaxValue = 1, ShowLabels = false } },
                 VisualElements = new VisualElementsCollection { visProg1, visProg2, visProg3 }
             };

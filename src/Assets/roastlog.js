@@ -3,9 +3,12 @@
 //   Line 1: Date=...$Batch=...$Beans=...$...$Note=...$   ({r} and {n} stand for CR and LF in the note)
 //   Line 2: TIME;NILAI BT;NILAI ET;NILAI SLIDER <burner>;NILAI SLIDER <damper>;[NILAI SLIDER DRUM;]EVENT CHARGE;...;EVENT COOL END
 //   Then a row a second: mm:ss;BT;ET;burner;damper;[drum;] and the event columns, 1 from the row where it happened.
+//   Numbers may have a decimal comma (a log written on a comma-decimal Windows): '.' and ',' are both read.
 var ROAST_EVENTS = ['CHARGE', 'TP', 'DRY END', '1ST CRACK', '2ND CRACK', 'DROP', 'COOL END'];
 var HEADER_KEYS = ['Date', 'Batch', 'Beans', 'Crop', 'Weight', 'Volume', 'Density', 'Moisture', 'Color', 'Organization',
                    'Operator', 'Machine', 'Model', 'Heating', 'Pressure', 'Speed', 'Note'];
+
+function num(s) { return parseFloat(String(s).replace(',', '.')); }
 
 function parseRoastLog(text, name) {
   var lines = String(text || '').split(/\r?\n/).filter(function (l) { return l.trim() !== ''; });
@@ -24,7 +27,7 @@ function parseRoastLog(text, name) {
     var mmss = (v[0] || '').split(':');
     if (mmss.length !== 2) return;
     var p = { time: v[0], t: parseInt(mmss[0], 10) + parseInt(mmss[1], 10) / 60,
-              bt: parseFloat(v[iBT]), et: parseFloat(v[iET]), burner: parseFloat(v[3]), damper: parseFloat(v[4]) };
+              bt: num(v[iBT]), et: num(v[iET]), burner: num(v[3]), damper: num(v[4]) };
     if (isNaN(p.t) || isNaN(p.bt)) return;
     points.push(p);
     ROAST_EVENTS.forEach(function (ev) {

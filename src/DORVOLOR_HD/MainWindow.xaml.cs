@@ -34,6 +34,7 @@ namespace DORVOLOR
         {
             try
             {
+                ListFileRecents(); // baca ulang Recents.txt: SaveWindow dan Inventory juga menulisnya
                 string baseName = Path.GetFileNameWithoutExtension(sfile) ?? "";
                 var item = new clsFiles
                 {

@@ -55,6 +55,8 @@ namespace DORVOLOR
         {
             InitializeComponent();
             Loaded += InventoryWindow_Loaded;
+            // Inventory yang disembunyikan (Hide) lalu ditampilkan lagi: baca ulang Recents.txt
+            IsVisibleChanged += (s, e) => { if (IsLoaded && IsVisible) LoadFromRecentsFile(); };
         }
 
         private void InventoryWindow_Loaded(object sender, RoutedEventArgs e)
@@ -641,6 +643,53 @@ namespace DORVOLOR
                 MessageBox.Show(
                     "Gagal menjalankan Export:\n" + ex.Message,
                     "Export",
+                    MessageBoxButton.OK,
+                    MessageBoxImage.Error);
+            }
+        }
+
+        private void BtnActionCompare_Click(object sender, RoutedEventArgs e)
+        {
+            if (_selectedRow == null)
+            {
+                HideRowActionPopup();
+                return;
+            }
+
+            try
+            {
+                string path = _selectedRow.FilePath;
+                if (string.IsNullOrWhiteSpace(path) || !File.Exists(path))
+                {
+                    MessageBox.Show(
+                        "File tidak ditemukan di disk (mungkin sudah dipindah/hapus).",
+                        "Compare",
+                        MessageBoxButton.OK,
+                        MessageBoxImage.Warning);
+                    return;
+                }
+
+                // Pakai instance comparatorWindow yg sama, seperti Export
+                var compareWin = Application.Current.Windows
+                                    .OfType<comparatorWindow>()
+                                    .FirstOrDefault();
+
+                if (compareWin == null)
+                    compareWin = new comparatorWindow();
+
+                compareWin.LoadCsvFromInventory(path);
+
+                compareWin.Show();
+                compareWin.Activate();
+
+                HideRowActionPopup();
+                Hide(); // tutup Inventory biar gak ketutup comparator
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(
+                    "Gagal menjalankan Compare:\n" + ex.Message,
+                    "Compare",
                     MessageBoxButton.OK,
                     MessageBoxImage.Error);
             }

@@ -24,6 +24,7 @@ namespace DORVOLOR
         {
             try
             {
+                ListFileRecents(); // baca ulang Recents.txt: SaveWindow dan Inventory juga menulisnya
                 // 1) Hilangkan dari MyRecents
                 int rmIdx = MyRecents.FindIndex(a =>
                     string.Equals(a.File, sfile, StringComparison.OrdinalIgnoreCase));

@@ -612,9 +612,9 @@ namespace DORVOLOR
                 setAll.SetDigWrites = new List<clsSetDigWrite>();
                 setAll.SetButtons = new List<clsSetButton>();
                 setAll.SetRoastPref = new clsSetRoastPref();
-                Set_AiPredict = false;
-                Set_BlinkBtn = false;
-                Set_PredCursor = false;
+                setAll.Set_AiPredict = false;
+                setAll.Set_BlinkBtn = false;
+                setAll.Set_PredCursor = false;
 
                 using (StreamReader sr = File.OpenText(sfile))
                 {
@@ -804,6 +804,18 @@ namespace DORVOLOR
 
                                 case "RORTime":
                                     setAll.SetRoastPref.ROR_Time = int.Parse(scontent);
+                                    break;
+
+                                case "RORSmoothSec":
+                                    setAll.SetRoastPref.ROR_SmoothSec = String2Double(scontent);
+                                    break;
+
+                                case "RORSlewPerSec":
+                                    setAll.SetRoastPref.ROR_SlewPerSec = String2Double(scontent);
+                                    break;
+
+                                case "RORDeltaSpanSec":
+                                    setAll.SetRoastPref.ROR_DeltaSpanSec = String2Double(scontent);
                                     break;
 
                                 case "BlinkBtn":

@@ -407,45 +407,48 @@ namespace DORVOLOR
 
             // Event Button
             ResetGrid(grdEvent);
-            if (setCmdButtons.Count > 0)
+            foreach (var item in setCmdButtons)
             {
-                chkBtnStart.IsChecked = setCmdButtons[0].Enable;
-                txtCmdStart.Text = setCmdButtons[0].Command;
-            }
-            if (setCmdButtons.Count > 1)
-            {
-                chkBtnCharge.IsChecked = setCmdButtons[1].Enable;
-                txtCmdCharge.Text = setCmdButtons[1].Command;
-            }
-            if (setCmdButtons.Count > 2)
-            {
-                chkBtnTp.IsChecked = setCmdButtons[2].Enable;
-                txtCmdTp.Text = setCmdButtons[2].Command;
-            }
-            if (setCmdButtons.Count > 3)
-            {
-                chkBtnDryend.IsChecked = setCmdButtons[3].Enable;
-                txtCmdDryend.Text = setCmdButtons[3].Command;
-            }
-            if (setCmdButtons.Count > 4)
-            {
-                chkBtnCrack1.IsChecked = setCmdButtons[4].Enable;
-                txtCmdCrack1.Text = setCmdButtons[4].Command;
-            }
-            if (setCmdButtons.Count > 5)
-            {
-                chkBtnCrack2.IsChecked = setCmdButtons[5].Enable;
-                txtCmdCrack2.Text = setCmdButtons[5].Command;
-            }
-            if (setCmdButtons.Count > 6)
-            {
-                chkBtnDrop.IsChecked = setCmdButtons[6].Enable;
-                txtCmdDrop.Text = setCmdButtons[6].Command;
-            }
-            if (setCmdButtons.Count > 7)
-            {
-                chkBtnCoolend.IsChecked = setCmdButtons[7].Enable;
-                txtCmdCoolend.Text = setCmdButtons[7].Command;
+                if (item.Label == "START")
+                {
+                    chkBtnStart.IsChecked = item.Enable;
+                    txtCmdStart.Text = item.Command;
+                }
+                else if (item.Label == "CHARGE")
+                {
+                    chkBtnCharge.IsChecked = item.Enable;
+                    txtCmdCharge.Text = item.Command;
+                }
+                else if (item.Label == "TURNING POINT (TP)")
+                {
+                    chkBtnTp.IsChecked = item.Enable;
+                    txtCmdTp.Text = item.Command;
+                }
+                else if (item.Label == "DRY END")
+                {
+                    chkBtnDryend.IsChecked = item.Enable;
+                    txtCmdDryend.Text = item.Command;
+                }
+                else if (item.Label == "1ST CRACK")
+                {
+                    chkBtnCrack1.IsChecked = item.Enable;
+                    txtCmdCrack1.Text = item.Command;
+                }
+                else if (item.Label == "2ND CRACK")
+                {
+                    chkBtnCrack2.IsChecked = item.Enable;
+                    txtCmdCrack2.Text = item.Command;
+                }
+                else if (item.Label == "DROP")
+                {
+                    chkBtnDrop.IsChecked = item.Enable;
+                    txtCmdDrop.Text = item.Command;
+                }
+                else if (item.Label == "COOL END")
+                {
+                    chkBtnCoolend.IsChecked = item.Enable;
+                    txtCmdCoolend.Text = item.Command;
+                }
             }
 
             // Parameter ROR & preferensi
@@ -693,6 +696,7 @@ namespace DORVOLOR
             MainWindow.AppWindow.getCmdListAna(sliderParam4);
             setAll.SetAnaWrites.Add(sliderParam4);
 
+            var digBuzzer = setAll.SetDigWrites.Find(a => a.Label == "BUZZER"); // form tidak punya baris BUZZER: simpan apa adanya
             setAll.SetDigWrites.Clear();
             if (chkDigBurner?.IsChecked == true)
             {
@@ -814,6 +818,7 @@ namespace DORVOLOR
                 MainWindow.AppWindow.getCmdListDig(param);
                 setAll.SetDigWrites.Add(param);
             }
+            if (digBuzzer != null) setAll.SetDigWrites.Add(digBuzzer);
 
             setAll.SetButtons.Clear();
             if (chkBtnStart?.IsChecked == true)

@@ -32,6 +32,7 @@ namespace DORVOLOR
             var fore = theme == BaseTheme.Dark ? bLight : bDark;
             foreach (Window win in Windows)
             {
+                if (!(win is MainWindow)) continue; // hanya Roast Log yang mengikuti tema; jendela lain tetap terang
                 win.Background = back;
                 win.Foreground = fore;
             }

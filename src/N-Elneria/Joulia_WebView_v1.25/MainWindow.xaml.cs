@@ -43,6 +43,7 @@ namespace DORVOLOR
         internal Button btnHome;
         internal Button btnInventory;
         internal Button btnOpenConfig;
+        internal Button btnPricelist;
         internal TextBlock txtTimeCool;
         internal TextBlock txtTimeDev;
         internal TextBlock txtTime2;
@@ -335,8 +336,10 @@ namespace DORVOLOR
             btnInventory.Click += btnInventory_Click;
             btnOpenConfig = new Button { Name = "btnOpenConfig", Content = "SETTINGS" };
             btnOpenConfig.Click += btnOpenConfig_Click;
+            btnPricelist = new Button { Name = "btnPricelist", Content = "PRICELIST" };
+            btnPricelist.Click += btnPricelist_Click;
             pnlLinks = new StackPanel { Name = "pnlLinks", Orientation = Orientation.Horizontal };
-            AddChildren(pnlLinks, btnHome, btnInventory, btnOpenConfig);
+            AddChildren(pnlLinks, btnHome, btnInventory, btnOpenConfig, btnPricelist);
 
             // roast timing
             txtTimeCool = new TextBlock { Name = "txtTimeCool", Text = "00:00", FontSize = 18 };

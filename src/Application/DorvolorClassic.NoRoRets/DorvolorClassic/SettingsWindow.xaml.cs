@@ -407,47 +407,24 @@ namespace DORVOLOR
 
             // Event Button
             ResetGrid(grdEvent);
+            // baris per Label, sama dengan Label yang ditulis SAVE (Button=...)
+            var eventRows = new System.Collections.Generic.Dictionary<string, (CheckBox chk, TextBox txt)>
+            {
+                ["START"] = (chkBtnStart, txtCmdStart),
+                ["CHARGE"] = (chkBtnCharge, txtCmdCharge),
+                ["TURNING POINT (TP)"] = (chkBtnTp, txtCmdTp),
+                ["DRY END"] = (chkBtnDryend, txtCmdDryend),
+                ["1ST CRACK"] = (chkBtnCrack1, txtCmdCrack1),
+                ["2ND CRACK"] = (chkBtnCrack2, txtCmdCrack2),
+                ["DROP"] = (chkBtnDrop, txtCmdDrop),
+                ["COOL END"] = (chkBtnCoolend, txtCmdCoolend),
+            };
             foreach (var item in setCmdButtons)
             {
-                if (item.Label == "START")
+                if (item.Label != null && eventRows.TryGetValue(item.Label, out var row))
                 {
-                    chkBtnStart.IsChecked = item.Enable;
-                    txtCmdStart.Text = item.Command;
-                }
-                else if (item.Label == "CHARGE")
-                {
-                    chkBtnCharge.IsChecked = item.Enable;
-                    txtCmdCharge.Text = item.Command;
-                }
-                else if (item.Label == "TURNING POINT (TP)")
-                {
-                    chkBtnTp.IsChecked = item.Enable;
-                    txtCmdTp.Text = item.Command;
-                }
-                else if (item.Label == "DRY END")
-                {
-                    chkBtnDryend.IsChecked = item.Enable;
-                    txtCmdDryend.Text = item.Command;
-                }
-                else if (item.Label == "1ST CRACK")
-                {
-                    chkBtnCrack1.IsChecked = item.Enable;
-                    txtCmdCrack1.Text = item.Command;
-                }
-                else if (item.Label == "2ND CRACK")
-                {
-                    chkBtnCrack2.IsChecked = item.Enable;
-                    txtCmdCrack2.Text = item.Command;
-                }
-                else if (item.Label == "DROP")
-                {
-                    chkBtnDrop.IsChecked = item.Enable;
-                    txtCmdDrop.Text = item.Command;
-                }
-                else if (item.Label == "COOL END")
-                {
-                    chkBtnCoolend.IsChecked = item.Enable;
-                    txtCmdCoolend.Text = item.Command;
+                    row.chk.IsChecked = item.Enable;
+                    row.txt.Text = item.Command;
                 }
             }
 

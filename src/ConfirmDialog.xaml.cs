@@ -75,7 +75,7 @@ namespace DORVOLOR
 
         private void ConfirmDialog_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.Enter) { IsConfirmed = true;  DialogResult = true;  e.Handled = true; }
+            if (e.Key == Key.Enter) { IsConfirmed = !BtnSecondary.IsKeyboardFocused; DialogResult = IsConfirmed; e.Handled = true; }
             else if (e.Key == Key.Escape) { IsConfirmed = false; DialogResult = false; e.Handled = true; }
         }
     }

@@ -101,8 +101,9 @@ namespace DORVOLOR
                 }
 
                 var baseDir = AppDomain.CurrentDomain.BaseDirectory;
+                if (!htmlPath.StartsWith(baseDir, StringComparison.OrdinalIgnoreCase)) baseDir = Path.GetDirectoryName(htmlPath); // halaman di folder induk: petakan foldernya
 
-                // Petakan folder aplikasi ke virtual host "appassets"
+                // Petakan folder aplikasi (atau folder halaman) ke virtual host "appassets"
                 Web.CoreWebView2.SetVirtualHostNameToFolderMapping(
                     "appassets", baseDir, CoreWebView2HostResourceAccessKind.Allow);
 

@@ -96,9 +96,9 @@ namespace DORVOLOR
         status = status + "RORSlewPerSec=" + setAll.SetRoastPref.ROR_SlewPerSec.ToString() + "\r\n";
         status = status + "RORDeltaSpanSec=" + setAll.SetRoastPref.ROR_DeltaSpanSec.ToString() + "\r\n";
 
-        status = status + "BlinkBtn=" + Set_BlinkBtn.ToString() + "\r\n";
-        status = status + "AiPredict=" + Set_AiPredict.ToString() + "\r\n";
-        status = status + "PredCursor=" + Set_PredCursor.ToString() + "\r\n";
+        status = status + "BlinkBtn=" + setAll.Set_BlinkBtn.ToString() + "\r\n";
+        status = status + "AiPredict=" + setAll.Set_AiPredict.ToString() + "\r\n";
+        status = status + "PredCursor=" + setAll.Set_PredCursor.ToString() + "\r\n";
         status = status + "Buzzer=" + setAll.Set_Buzzer.ToString() + "\r\n";
         status = status + "Warning=" + setAll.Set_Warning.ToString() + "\r\n";
         status = status + "BuzzerStatus=" + setAll.Set_Buzz_Status + "\r\n";

@@ -240,7 +240,7 @@ namespace DORVOLOR
                 // === HAPUS DUPLIKAT berdasarkan path yang sama ===
                 for (int i = lines.Count - 1; i >= 0; i--)
                 {
-                    var parts = lines[i].Split('#');
+                    var parts = MainWindow.SplitRecentLine(lines[i]);
                     if (parts.Length >= 2)
                     {
                         string existingPath = parts[1]?.Trim() ?? "";

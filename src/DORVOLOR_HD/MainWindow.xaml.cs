@@ -112,6 +112,14 @@ namespace DORVOLOR
             lsvRecent.SelectedIndex = -1;
         }
 
+        // Recents.txt: Name#FullPath. '#' bisa ada di nama dan di path; path mulai sesudah '#' pertama yang diikuti path lengkap (C:\..., \\server\...)
+        internal static string[] SplitRecentLine(string raw)
+        {
+            int cut = raw.IndexOf('#');
+            while (cut >= 0 && !Path.IsPathRooted(raw.Substring(cut + 1).Trim())) cut = raw.IndexOf('#', cut + 1);
+            return cut < 0 ? raw.Split(new[] { '#' }, 2) : new[] { raw.Substring(0, cut), raw.Substring(cut + 1) };
+        }
+
         void ListFileRecents()
         {
             try
@@ -131,7 +139,7 @@ namespace DORVOLOR
                     if (string.IsNullOrWhiteSpace(raw)) continue;
 
                     // format: Name#FullPath
-                    var parts = raw.Split(new[] { '#' }, StringSplitOptions.None);
+                    var parts = SplitRecentLine(raw);
                     if (parts.Length < 2) continue; // skip baris rusak
 
                     string name = parts[0]?.Trim() ?? "";

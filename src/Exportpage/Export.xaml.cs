@@ -38,7 +38,7 @@ namespace DORVOLOR
                     try
                     {
                         string json = args.WebMessageAsJson;
-                        var doc = JsonDocument.Parse(json);
+                        using var doc = JsonDocument.Parse(json);
                         var root = doc.RootElement;
                         if (root.TryGetProperty("type", out var t) && t.GetString() == "nav")
                         {
@@ -92,6 +92,7 @@ namespace DORVOLOR
                 }
 
                 var baseDir = AppDomain.CurrentDomain.BaseDirectory;
+                if (!htmlPath.StartsWith(baseDir, StringComparison.OrdinalIgnoreCase)) baseDir = Path.GetDirectoryName(htmlPath); // halaman di folder induk: petakan foldernya
                 Web.CoreWebView2.SetVirtualHostNameToFolderMapping(
                     "appassets", baseDir, CoreWebView2HostResourceAccessKind.Allow);
                 Web.CoreWebView2.NavigationStarting += HandleBackToHome;

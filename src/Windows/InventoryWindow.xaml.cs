@@ -122,7 +122,7 @@ namespace DORVOLOR
                         if (string.IsNullOrWhiteSpace(raw))
                             continue;
 
-                        var parts = raw.Split('#');
+                        var parts = MainWindow.SplitRecentLine(raw);
                         if (parts.Length < 2)
                             continue;
 
@@ -450,7 +450,14 @@ namespace DORVOLOR
                 using (var sw = new StreamWriter(RecentsFilePath, append: true))
                     sw.WriteLine(line);
             }
-            catch { }
+            catch (Exception ex)
+            {
+                MessageBox.Show(
+                    "Gagal menyimpan ke Recent:\n" + ex.Message,
+                    "Add CSV",
+                    MessageBoxButton.OK,
+                    MessageBoxImage.Error);
+            }
         }
 
         private void BtnClearRecent_Click(object sender, RoutedEventArgs e)
@@ -798,7 +805,7 @@ namespace DORVOLOR
                 if (string.IsNullOrWhiteSpace(raw))
                     continue;
 
-                var parts = raw.Split('#');
+                var parts = MainWindow.SplitRecentLine(raw);
                 if (parts.Length < 2)
                     continue;
 

@@ -48,7 +48,11 @@ namespace DORVOLOR
 
                 OpenProductConfirm(it);
             }
-            catch { }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Tidak bisa membuka link:\n" + ex.Message, "Error",
+                    MessageBoxButton.OK, MessageBoxImage.Error);
+            }
         }
         // Dialog + Open-in-default-browser (b)
         private void OpenProductConfirm(PriceItem it)

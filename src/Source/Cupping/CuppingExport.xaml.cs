@@ -95,7 +95,7 @@ namespace DORVOLOR
                 {
                     try
                     {
-                        var doc = JsonDocument.Parse(ev.WebMessageAsJson);
+                        using var doc = JsonDocument.Parse(ev.WebMessageAsJson);
                         var root = doc.RootElement;
 
                         if (!root.TryGetProperty("type", out var typeProp)) return;
@@ -381,6 +381,7 @@ namespace DORVOLOR
                 if (string.IsNullOrEmpty(srcHtml) || !File.Exists(srcHtml))
                 {
                     ShowError("exportcupping.html tidak ditemukan. Pastikan file ada di folder proyek.");
+                    if (LoadingOverlay != null) { LoadingOverlay.Visibility = Visibility.Collapsed; LoadingOverlay.IsHitTestVisible = false; }
                     return;
                 }
 
@@ -458,6 +459,7 @@ namespace DORVOLOR
             catch (Exception ex)
             {
                 ShowError("Gagal memuat Cupping Export: " + ex.Message);
+                if (LoadingOverlay != null) { LoadingOverlay.Visibility = Visibility.Collapsed; LoadingOverlay.IsHitTestVisible = false; }
             }
         }
 

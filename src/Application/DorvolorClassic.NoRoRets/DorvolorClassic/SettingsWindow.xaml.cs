@@ -926,9 +926,9 @@ namespace DORVOLOR
             setAll.Set_Warn_Status          = txtWarnStatus?.Text;
             
             // Assign ke instance aktif agar toggle langsung efektif
-            MainWindow.AppWindow.Set_BlinkBtn   = togBlinkBtn?.IsChecked == true;
-            MainWindow.AppWindow.Set_AiPredict  = togAiPred?.IsChecked == true;
-            MainWindow.AppWindow.Set_PredCursor = togPredCursor?.IsChecked == true;
+            setAll.Set_BlinkBtn   = MainWindow.AppWindow.Set_BlinkBtn   = togBlinkBtn?.IsChecked == true;
+            setAll.Set_AiPredict  = MainWindow.AppWindow.Set_AiPredict  = togAiPred?.IsChecked == true;
+            setAll.Set_PredCursor = MainWindow.AppWindow.Set_PredCursor = togPredCursor?.IsChecked == true;
 
             // ---- RoR Advanced (dibaca dari Tag combo ke setAll) ----
             var sSec = ReadComboTag(cboRorSmoothSec,     ROR_SMOOTH_SEC_DEFAULT);

@@ -284,7 +284,8 @@ namespace DORVOLOR
       try
       {
         var sep = Convert.ToChar(System.Threading.Thread.CurrentThread.CurrentCulture.NumberFormat.NumberDecimalSeparator);
-        if (sep == '.') sval = sval.Replace(',', '.');
+        if (sep == ',') sval = sval.Replace('.', ',');
+        else if (sep == '.') sval = sval.Replace(',', '.');
         nval = float.Parse(sval);
       }
       catch { }

@@ -423,7 +423,7 @@ namespace DORVOLOR
                 t1 = int.Parse(str1[0]) * 60 + int.Parse(str1[1]);
                 t2 = int.Parse(str2[0]) * 60 + int.Parse(str2[1]);
                 tres = t1 - t2;
-                sres = (tres / 60).ToString() + ":" + (tres % 60).ToString();
+                sres = (tres / 60).ToString() + ":" + (tres % 60).ToString("00");
             }
             catch (Exception ex)
             {

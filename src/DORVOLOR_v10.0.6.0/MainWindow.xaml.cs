@@ -528,7 +528,7 @@ namespace DORVOLOR
                                 else SerET.Values[SerET.Values.Count - 1] = ETval;
 
                                 objEvent.Ev_Charge = "1";
-                                objEvent.Time = "00:0" + Eventindex.ToString();
+                                objEvent.Time = "00:" + Eventindex.ToString("00");
                                 MyEvents.Add(objEvent);
 
                                 Eventindex++;
@@ -537,7 +537,7 @@ namespace DORVOLOR
 
                             visCharge.Y = yCharge;
                             txtChargeVal.Text = yCharge.ToString() + "°";
-                            TimeAll = "00:0" + Eventindex.ToString();
+                            TimeAll = "00:" + Eventindex.ToString("00");
                             TimeMin = 0;
                             TimeSec = Eventindex;
 

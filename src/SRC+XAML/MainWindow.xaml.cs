@@ -97,7 +97,7 @@ namespace DORVOLOR
                         string[] props = s.Split('$');
                         foreach (string prop in props)
                         {
-                            string[] vals = prop.Split('=');
+                            string[] vals = prop.Split(new[] { '=' }, 2);
                             if (vals.Length > 1)
                             {
                                 string pKey = vals[0];
@@ -454,7 +454,7 @@ namespace DORVOLOR
                         int tDRP = int.Parse(arrDRP[0]) * 60 + int.Parse(arrDRP[1]);
                         int diff = tDRP - tFCT;
                         string sMM = (diff / 60).ToString();
-                        string sSS = (diff % 60).ToString();
+                        string sSS = (diff % 60).ToString("00");
                         txtDevelop.Text = sMM + ":" + sSS + " (Min)";
                         }
                         else txtDevelop.Text = "-";
@@ -531,10 +531,12 @@ namespace DORVOLOR
                             }
                         }
                     }
-                    else
+                    if (num4 < 0) // blok biasa hanya untuk kanal yang tidak digambar bloknya sendiri di atas
                     {
                         SerBurnerb.Values.Add(new ObservablePoint(xct, vVal));
                     }
+                    if (num5 < 0)
+                    {
                     vVal = String2Double(ce.Val_Damper);
                     val_Curr = vVal;
                     if (SerDamperb.Values.Count > 1)
@@ -548,6 +550,9 @@ namespace DORVOLOR
                     {
                         SerDamperb.Values.Add(new ObservablePoint(xct, val_Curr));
                     }
+                    }
+                    if (num7 < 0)
+                    {
                     vVal = String2Double(ce.Val_Drum);
                     val_Curr = vVal;
                     if (SerDrumb.Values.Count > 1)
@@ -560,6 +565,7 @@ namespace DORVOLOR
                     else
                     {
                         SerDrumb.Values.Add(new ObservablePoint(xct, val_Curr));
+                    }
                     }
                     vVal = String2Double(ce.Val_BT);
                     lstBTs.Add(vVal);

@@ -60,9 +60,9 @@ namespace DORVOLOR
                                 }
 
                                 idx = SetAnaWrites.FindIndex(a => a.Status == skey_);
-                                if (idx >= 0)
+                                // angka JSON selalu bertitik desimal; nilai yang bukan angka dilewati, sisa status dan penulisan tetap jalan
+                                if (idx >= 0 && double.TryParse(sval, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double dVal))
                                 {
-                                    double dVal = double.Parse(sval);
                                     int iVal = (int)dVal;
                                     sval = iVal.ToString();
 
@@ -339,7 +339,7 @@ namespace DORVOLOR
 
                         int i_val = iArr[0];
 
-                        string sval = ((double)((i_val - String2Float(sOffset)) / String2Float(sFactor))).ToString("N0");
+                        string sval = ((double)((i_val - String2Float(sOffset)) / String2Float(sFactor))).ToString("F0");
 
                         if (sval != setAna.ValStatus)
                         {

@@ -497,7 +497,7 @@ namespace DORVOLOR
                                     {
                                         SetAnaWrites[1].bClicked = true; //tambahan
                                         sldAna2.Value = String2Double(vNextEvent.Val_BT);
-                                        SetAnaWrites[1].bClicked = true; //tambahan
+                                        SetAnaWrites[1].bClicked = false; //tambahan
                                     }
                                 }
                             }
@@ -694,7 +694,7 @@ namespace DORVOLOR
                                 case "1": MyModbus.StopBits = System.IO.Ports.StopBits.One; break;
                                 case "1.5": MyModbus.StopBits = System.IO.Ports.StopBits.OnePointFive; break;
                                 case "2": MyModbus.StopBits = System.IO.Ports.StopBits.Two; break;
-                                case "": MyModbus.StopBits = System.IO.Ports.StopBits.None; break;
+                                case "": MyModbus.StopBits = System.IO.Ports.StopBits.One; break; // kosong: 1 stop bit (SerialPort menolak StopBits.None)
                             }
                         }
                     }

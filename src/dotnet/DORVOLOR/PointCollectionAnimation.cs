@@ -8,7 +8,7 @@ namespace DORVOLOR
     class PointCollectionAnimation : AnimationTimeline
     {
         public PointCollection To { get; set; }
-        public Duration Duration { get; set; }
+        public new Duration Duration { get => base.Duration; set => base.Duration = value; }
         public IEasingFunction EasingFunction { get; set; }
 
         public override Type TargetPropertyType => typeof(PointCollection);

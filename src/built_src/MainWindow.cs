@@ -339,14 +339,14 @@ namespace DORVOLOR
 
                         int i_val = iArr[0];
 
-                        string sval = ((double)((i_val - String2Float(sOffset)) / String2Float(sFactor))).ToString("F0");
+                        string sval = ((double)((i_val - String2Float(sOffset)) / String2Float(sFactor))).ToString("N0");
 
+                        if (sval.Contains(".") || sval.Contains(","))
+                        {
+                            sval = sval.Replace(".", "").Replace(",", "");
+                        }
                         if (sval != setAna.ValStatus)
                         {
-                            if (sval.Contains(".") || sval.Contains(","))
-                            {
-                                sval = sval.Replace(".", "").Replace(",", "");
-                            }
                             setAna.ValStatus = sval;
                             setAna.ValSlide = i_val;
                             setAna.StatusChanged = true;

@@ -24,11 +24,6 @@ namespace DORVOLOR
 {
     public partial class MainWindow : Window
     {
-        private double ComputeRorDeltaSpan(IChartValues values, double tNowMin, double windowSec)
-        {
-            return ComputeRorDeltaSpan(values as ChartValues<ObservablePoint>, tNowMin, windowSec);
-        }
-
         private void CekDigStatus(string skey, string sval)
         {
             int id = SetDigWrites.FindIndex(a => a.Label == skey.ToUpper());
@@ -195,17 +190,17 @@ namespace DORVOLOR
         {
             if(id>=0)
             {
-                var mzxc = SetDigWrites[id];
+                var dig = SetDigWrites[id];
                 if(SetModbus.ModType == "HTTP")
                 {
                     string s = "";
                     if (cmd.ToUpper() == "ON")
                     {
-                        s = mzxc.CommandOn;
+                        s = dig.CommandOn;
                     }
                     else if (cmd.ToUpper() == "OFF")
                     {
-                        s = mzxc.CommandOff;
+                        s = dig.CommandOff;
                     }
                     var requestPost = new RestRequest(s, Method.Post);
                     restClient.Execute(requestPost);
@@ -214,21 +209,21 @@ namespace DORVOLOR
                 {
                     if (cmd.ToUpper() == "ON")
                     {
-                        for (int i = 0; i < mzxc.lstOnReg.Count; i++)
+                        for (int i = 0; i < dig.lstOnReg.Count; i++)
                         {
                             ltx++;
-                            MyModbus.UnitIdentifier = mzxc.lstOnUid[i];
-                            MyModbus.WriteSingleRegister(mzxc.lstOnReg[i], mzxc.lstOnVal[i]);
+                            MyModbus.UnitIdentifier = dig.lstOnUid[i];
+                            MyModbus.WriteSingleRegister(dig.lstOnReg[i], dig.lstOnVal[i]);
                             lrx++;
                         }
                     }
                     else if (cmd.ToUpper() == "OFF")
                     {
-                        for (int i = 0; i < mzxc.lstOffReg.Count; i++)
+                        for (int i = 0; i < dig.lstOffReg.Count; i++)
                         {
                             ltx++;
-                            MyModbus.UnitIdentifier = mzxc.lstOffUid[i];
-                            MyModbus.WriteSingleRegister(mzxc.lstOffReg[i], mzxc.lstOffVal[i]);
+                            MyModbus.UnitIdentifier = dig.lstOffUid[i];
+                            MyModbus.WriteSingleRegister(dig.lstOffReg[i], dig.lstOffVal[i]);
                             lrx++;
                         }
                     }
@@ -240,8 +235,8 @@ namespace DORVOLOR
         {
             if (id >=0 )
             {
-                var mzxc = SetAnaWrites[id];
-                string s = mzxc.Command;
+                var ana = SetAnaWrites[id];
+                string s = ana.Command;
                 if(s!="")
                 {
                     if (SetModbus.ModType == "HTTP")
@@ -249,18 +244,18 @@ namespace DORVOLOR
                         string vals = val.ToString();
                         string cmds = "";
 
-                        cmds = mzxc.Command + vals;
+                        cmds = ana.Command + vals;
 
                         var requestPost = new RestRequest(cmds, Method.Post);
                         restClient.Execute(requestPost);
                     }
                     else
                     {
-                        if (mzxc.lstCmdUid.Count > 0 && mzxc.lstCmdReg.Count>0)
+                        if (ana.lstCmdUid.Count > 0 && ana.lstCmdReg.Count>0)
                         {
                             ltx++;
-                            MyModbus.UnitIdentifier = mzxc.lstCmdUid[0];
-                            MyModbus.WriteSingleRegister(mzxc.lstCmdReg[0], (ushort)val);
+                            MyModbus.UnitIdentifier = ana.lstCmdUid[0];
+                            MyModbus.WriteSingleRegister(ana.lstCmdReg[0], (ushort)val);
                             lrx++;
                         }
                     }
@@ -272,24 +267,24 @@ namespace DORVOLOR
         {
             if(id >= 0)
             {
-                var mzxc = SetButtons[id];
-                string s = mzxc.Command;
+                var btn = SetButtons[id];
+                string s = btn.Command;
                 if (s != "")
                 {
                     if(SetModbus.ModType == "HTTP")
                     {
                             string cmds = "";
-                            cmds = mzxc.Command;
+                            cmds = btn.Command;
                             var requestPost = new RestRequest(cmds, Method.Post);
                             restClient.Execute(requestPost);
                     }
                     else
                     {
-                        for (int i = 0; i < mzxc.lstCmdReg.Count; i++)
+                        for (int i = 0; i < btn.lstCmdReg.Count; i++)
                         {
                             ltx++;
-                            MyModbus.UnitIdentifier = mzxc.lstCmdUid[i];
-                            MyModbus.WriteSingleRegister(mzxc.lstCmdReg[i], mzxc.lstCmdVal[i]);
+                            MyModbus.UnitIdentifier = btn.lstCmdUid[i];
+                            MyModbus.WriteSingleRegister(btn.lstCmdReg[i], btn.lstCmdVal[i]);
                             lrx++;
                         }
                     }

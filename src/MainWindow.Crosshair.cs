@@ -223,11 +223,5 @@ namespace DORVOLOR
 
             }
         }
-
-        internal void btnCharge_Click(object sender, object args)
-        {
-            btnCharge_Click(sender, args as RoutedEventArgs ?? new RoutedEventArgs());
-        }
-
     }
 }

@@ -265,11 +265,11 @@ namespace DORVOLOR
             var yAverage = yValues.Average();
 
             var pair = yValues.Select((y, i) => new { Y = y, Index = i });
-            var numOrdDenom = pair.Aggregate(new { TopSum = 0.0, Bottomum = 0.0 }, (acc, cur) => new {
+            var numOrdDenom = pair.Aggregate(new { TopSum = 0.0, BottomSum = 0.0 }, (acc, cur) => new {
                 TopSum = acc.TopSum + (xValues[cur.Index] - xAverage) * (yValues[cur.Index] - yAverage),
-                Bottomum = acc.Bottomum + Math.Pow((xValues[cur.Index] - xAverage), 2)
+                BottomSum = acc.BottomSum + Math.Pow((xValues[cur.Index] - xAverage), 2)
             });
-            var slope = numOrdDenom.TopSum / numOrdDenom.Bottomum;
+            var slope = numOrdDenom.TopSum / numOrdDenom.BottomSum;
 
             return (yAverage - (slope * xAverage) + (slope * forecastPoint));
         }

@@ -338,7 +338,6 @@ namespace DORVOLOR
                 int iMx = 0;
                 double val_Last = -1;
                 double tmp_Last = -1;
-                double xROR = -1;
                 lstBTs.Clear();
                 lstETs.Clear();
                 lstRORs.Clear();
@@ -373,17 +372,17 @@ namespace DORVOLOR
                             p.X = xct;
                         }
                     }
-                    if (xROR == -1)
+                    if (tmp_Last == -1)
                     {
-                        xROR = tmp_Curr;
+                        tmp_Last = tmp_Curr;
                         SerETb.Values.Add(new ObservablePoint(xct, tmp_Curr));
                     }
                     else
                     {
-                        if (xROR != tmp_Curr)
+                        if (tmp_Last != tmp_Curr)
                         {
                             SerETb.Values.Add(new ObservablePoint(xct, tmp_Curr));
-                            xROR = tmp_Curr;
+                            tmp_Last = tmp_Curr;
                         }
                         else
                         {
@@ -462,7 +461,7 @@ namespace DORVOLOR
                     }
                     vVal = String2Double(ce.Val_Burner);
                     val_Curr = vVal;
-                    if (num4 >= 0)
+                    if (burnerBlock >= 0)
                     {
                         string s = ce.Val_Burner;
                         if (!string.IsNullOrWhiteSpace(s) && s != "-1")
@@ -485,7 +484,7 @@ namespace DORVOLOR
                             }
                         }
                     }
-                    if (num5 >= 0)
+                    if (damperBlock >= 0)
                     {
                         string s = ce.Val_Damper;
                         if (!string.IsNullOrWhiteSpace(s) && s != "-1")
@@ -508,7 +507,7 @@ namespace DORVOLOR
                             }
                         }
                     }
-                    if (num7 >= 0)
+                    if (drumBlock >= 0)
                     {
                         string s = ce.Val_Drum;
                         if (!string.IsNullOrWhiteSpace(s) && s != "-1")
@@ -531,11 +530,11 @@ namespace DORVOLOR
                             }
                         }
                     }
-                    if (num4 < 0) // blok biasa hanya untuk kanal yang tidak digambar bloknya sendiri di atas
+                    if (burnerBlock < 0) // blok biasa hanya untuk kanal yang tidak digambar bloknya sendiri di atas
                     {
                         SerBurnerb.Values.Add(new ObservablePoint(xct, vVal));
                     }
-                    if (num5 < 0)
+                    if (damperBlock < 0)
                     {
                     vVal = String2Double(ce.Val_Damper);
                     val_Curr = vVal;
@@ -551,7 +550,7 @@ namespace DORVOLOR
                         SerDamperb.Values.Add(new ObservablePoint(xct, val_Curr));
                     }
                     }
-                    if (num7 < 0)
+                    if (drumBlock < 0)
                     {
                     vVal = String2Double(ce.Val_Drum);
                     val_Curr = vVal;
@@ -666,7 +665,7 @@ namespace DORVOLOR
                     RebuildRorFromBtSeries(
                         SerBTb.Values as ChartValues<ObservablePoint>,
                         SerRORb.Values as ChartValues<ObservablePoint>,
-                        ROR_WINDOW_SEC1
+                        ROR_WINDOW_SEC
                     );
                 }
             }

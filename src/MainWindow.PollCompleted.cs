@@ -18,7 +18,7 @@ namespace DORVOLOR
         private void BwPoll_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             bool RunData = false;
-            double TimeAll_min = 0;
+            double BT_now = 0;
             int index = 0;
 
             if (SetModbus.ModType == "HTTP")
@@ -52,7 +52,7 @@ namespace DORVOLOR
                             switch (index)
                             {
                                 case 1:
-                                    TimeAll_min = dVal;
+                                    BT_now = dVal;
                                     txtBT.Text = objSetInput.Value;
                                     ValBT = txtBT.Text;
                                     if (bStarted)
@@ -280,7 +280,7 @@ namespace DORVOLOR
 
                                                         // ---- dynamic window (by time) ----
                                                         double nowSec = now_min * 60.0;
-                                                        double targetWin = (double)ROR_WINDOW_SEC1;
+                                                        double targetWin = ROR_WINDOW_SEC;
                                                         double windowSecLocal = (nowSec < 120.0)
                                                             ? Math.Max(2.0, Math.Min(targetWin, 0.6 * nowSec))
                                                             : targetWin;
@@ -327,7 +327,7 @@ namespace DORVOLOR
                                                             RebuildRorFromBtSeries(
                                                                 SerBT.Values as ChartValues<ObservablePoint>,
                                                                 SerROR.Values as ChartValues<ObservablePoint>,
-                                                                ROR_WINDOW_SEC1);
+                                                                ROR_WINDOW_SEC);
                                                         }
                                                         else
                                                         {
@@ -853,7 +853,7 @@ namespace DORVOLOR
                             {
                                 double tTmp = SetRoastPref.PrefInitCoolend;
 
-                                if (TimeAll_min >= tTmp)
+                                if (BT_now >= tTmp)
                                 {
                                     bCooling = true;
 

@@ -28,20 +28,20 @@ namespace DORVOLOR
     public partial class MainWindow : Window
     {
         // connect Modbus
-        public MainWindow.clsSetModbus SetModbus = new MainWindow.clsSetModbus();
-        public MainWindow.clsSetHttp SetHttp = new MainWindow.clsSetHttp();
-        public List<MainWindow.clsSetInput> SetInputs = new List<MainWindow.clsSetInput>();
-        public List<MainWindow.clsSetExtraInput> SetExtraInputs = new List<MainWindow.clsSetExtraInput>();
-        public List<MainWindow.clsSetAnaWrite> SetAnaWrites = new List<MainWindow.clsSetAnaWrite>();
-        public List<MainWindow.clsSetDigWrite> SetDigWrites = new List<MainWindow.clsSetDigWrite>();
-        public List<MainWindow.clsSetButton> SetButtons = new List<MainWindow.clsSetButton>();
-        public MainWindow.clsSetRoastPref SetRoastPref = new MainWindow.clsSetRoastPref();
-        public List<MainWindow.clsEvent> MyEvents = new List<MainWindow.clsEvent>();
-        public List<MainWindow.clsEvent> MyAutoEvents = new List<MainWindow.clsEvent>();
-        public List<MainWindow.clsFiles> MyProfiles = new List<MainWindow.clsFiles>();
-        public List<MainWindow.clsFiles> MySamples = new List<MainWindow.clsFiles>();
-        public List<MainWindow.clsFiles> MyRecents = new List<MainWindow.clsFiles>();
-        public List<MainWindow.clsNotif> MyNotifs = new List<MainWindow.clsNotif>();
+        public clsSetModbus SetModbus = new clsSetModbus();
+        public clsSetHttp SetHttp = new clsSetHttp();
+        public List<clsSetInput> SetInputs = new List<clsSetInput>();
+        public List<clsSetExtraInput> SetExtraInputs = new List<clsSetExtraInput>();
+        public List<clsSetAnaWrite> SetAnaWrites = new List<clsSetAnaWrite>();
+        public List<clsSetDigWrite> SetDigWrites = new List<clsSetDigWrite>();
+        public List<clsSetButton> SetButtons = new List<clsSetButton>();
+        public clsSetRoastPref SetRoastPref = new clsSetRoastPref();
+        public List<clsEvent> MyEvents = new List<clsEvent>();
+        public List<clsEvent> MyAutoEvents = new List<clsEvent>();
+        public List<clsFiles> MyProfiles = new List<clsFiles>();
+        public List<clsFiles> MySamples = new List<clsFiles>();
+        public List<clsFiles> MyRecents = new List<clsFiles>();
+        public List<clsNotif> MyNotifs = new List<clsNotif>();
         public ModbusClient MyModbus = new ModbusClient();
         public DispatcherTimer TimerScroll = new DispatcherTimer();
         public DispatcherTimer TimerPoll = new DispatcherTimer();
@@ -137,10 +137,6 @@ namespace DORVOLOR
 
         #endregion
 
-        private void BtnHome_Click(object sender, RoutedEventArgs e)
-        {
-            OpenHomeFromMainWindow();
-        }
         public MainWindow()
         {
             InitializeComponent();
@@ -221,8 +217,7 @@ namespace DORVOLOR
         }
         private void btnHome_Click(object sender, RoutedEventArgs e)
         {
-            // Delegasi ke handler yang sama dengan tombol Home
-            BtnHome_Click(sender, e);
+            OpenHomeFromMainWindow();
         }
         private void btnInventory_Click(object sender, RoutedEventArgs e)
         {

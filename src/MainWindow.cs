@@ -110,15 +110,10 @@ namespace DORVOLOR
         private bool bBuzzer = false;
         private bool bWarning = false;
         SettingsWindow setWin;
-        int num4;
-        private int num5 = 0;
-        private int num7;
-        private double effWin;
-        private double dtSec;
-        private double rLiveEma;
-        private int num12;
-        private int numTP;
-        object trybtnStop_Click;
+        // OpenFileLog: >= 0 kanal digambar bloknya sendiri (nilai kosong dan -1 dilewati), < 0 blok biasa
+        int burnerBlock;
+        private int damperBlock = 0;
+        private int drumBlock;
         public enum ChargeMode { Manual = 0, Auto = 1, Hybrid = 2, Off = 3 }
         private ChargeMode _chargeMode = ChargeMode.Manual;
         private bool _origMarkChargeSetting;
@@ -140,8 +135,6 @@ namespace DORVOLOR
         private bool AfterTPGuard => _chargeAt.HasValue && DateTime.Now - _chargeAt.Value >= _guardTPAfterCharge;
         private bool AfterDryFromTP => _tpAt.HasValue && DateTime.Now - _tpAt.Value >= _guardDryFromTP;
         private bool AfterDropFromCrack1 => bCrack1 && DateTime.Now - dtCrack1At >= _guardDropFromCrack1;
-
-        public double ROR_WINDOW_SEC1 => ROR_WINDOW_SEC; // Exposed for external callers if needed
 
         // === Unified ROR parameters ===
         double ROR_SMOOTH_SEC => ((SetRoastPref != null && SetRoastPref.ROR_SmoothSec > 0) ? SetRoastPref.ROR_SmoothSec : 12.0);

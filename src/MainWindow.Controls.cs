@@ -626,7 +626,7 @@ namespace DORVOLOR
 
         private void btnDryEnd_Click(object sender, RoutedEventArgs e)
         {
-            // Ξ: MANUAL DRY END — clear prediksi.
+            // MANUAL DRY END — clear prediksi.
             visPred_.X = -10; visPred_.Y = -10; txtVisPred.Text = ""; visPred.Visibility = System.Windows.Visibility.Collapsed;
             int id = SetButtons.FindIndex(a => a.Label == "DRY END" && a.Enable);
 
@@ -663,7 +663,7 @@ namespace DORVOLOR
 
         private void btnCrack1_Click(object sender, RoutedEventArgs e)
         {
-            // Ξ: MANUAL 1ST CRACK — clear prediksi.
+            // MANUAL 1ST CRACK — clear prediksi.
             visPred_.X = -10; visPred_.Y = -10; txtVisPred.Text = ""; visPred.Visibility = System.Windows.Visibility.Collapsed;
             int id = SetButtons.FindIndex(a => a.Label == "1ST CRACK" && a.Enable);
 
@@ -698,7 +698,7 @@ namespace DORVOLOR
 
         private void btnCrack2_Click(object sender, RoutedEventArgs e)
         {
-            // Ξ: MANUAL 2ND CRACK — clear prediksi.
+            // MANUAL 2ND CRACK — clear prediksi.
             visPred_.X = -10; visPred_.Y = -10; txtVisPred.Text = ""; visPred.Visibility = System.Windows.Visibility.Collapsed;
             int id = SetButtons.FindIndex(a => a.Label == "2ND CRACK" && a.Enable);
 

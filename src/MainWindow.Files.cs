@@ -25,9 +25,6 @@ using TextBox = System.Windows.Controls.TextBox;
 
 namespace DORVOLOR
 {
-    /// <summary>
-    /// Interaction logic for MainWindow.xaml
-    /// </summary>
     public partial class MainWindow : Window
     {
         void AddRecentFiles(string sfile)

@@ -23,9 +23,6 @@ using Microsoft.Web.WebView2.Core;
 
 namespace DORVOLOR
 {
-    /// <summary>
-    /// Interaction logic for MainWindow.xaml
-    /// </summary>
     public partial class MainWindow : Window
     {
         internal Button btnMenuShow;

@@ -19,9 +19,6 @@ using LiveCharts.Wpf;
 
 namespace DORVOLOR
 {
-    /// <summary>
-    /// Interaction logic for MainWindow.xaml
-    /// </summary>
     public partial class MainWindow : Window
     {
         public void LoadSettings()

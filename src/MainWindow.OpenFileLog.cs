@@ -25,9 +25,6 @@ using System.Windows.Markup;
 
 namespace DORVOLOR
 {
-    /// <summary>
-    /// Interaction logic for MainWindow.xaml
-    /// </summary>
     public partial class MainWindow : Window
     {
         // Nama kolom burner / damper / drum di roast log (juga bentuk lama); dipakai OpenFileLog dan ConvertWindow

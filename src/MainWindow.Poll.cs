@@ -4,9 +4,6 @@ using RestSharp;
 
 namespace DORVOLOR
 {
-    /// <summary>
-    /// Interaction logic for MainWindow.xaml
-    /// </summary>
     public partial class MainWindow : System.Windows.Window
     {
 

@@ -10,9 +10,6 @@ using System.Windows.Media.Imaging;
 
 namespace DORVOLOR
 {
-    /// <summary>
-    /// Interaction logic for MainWindow.xaml
-    /// </summary>
     public partial class MainWindow : Window
     {
         private void BwPoll_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
@@ -154,7 +151,7 @@ namespace DORVOLOR
                                                         {
                                                             SetButtons[TPbuttonIndex].ReqWrite = true;
                                                             SetToggleButton(SetButtons[TPbuttonIndex].Command);
-                                                            PulseBuzzer(ROR_MAX_STEP_PER_SEC);
+                                                            PulseBuzzer();
                                                         }
 
                                                     }
@@ -558,7 +555,7 @@ namespace DORVOLOR
                     Time_min = (double)TimeMin + (double)TimeSec * 1 / 60;
                     double valueAna = (objSetAnaWrite.ValWrite != null) ? objSetAnaWrite.ValSlide : 0;
 
-                    // Damper / Airflow / Burner 는 min=0%, max=100% 로 스케일
+                    // Damper / Airflow / Burner diskalakan: min = 0%, max = 100%
                     if (objSetAnaWrite.Label == "BURNER" || objSetAnaWrite.Label == "DAMPER" || objSetAnaWrite.Label == "AIRFLOW")
                     {
                         double rawMin = String2Double(objSetAnaWrite.Min);
@@ -566,7 +563,7 @@ namespace DORVOLOR
 
                         if (rawMax > rawMin)
                         {
-                            // 0% ~ 100% 비율 계산
+                            // hitung persen 0% ~ 100%
                             double perc = (valueAna - rawMin) * 100.0 / (rawMax - rawMin);
 
                             if (perc < 0) perc = 0;

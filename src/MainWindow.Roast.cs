@@ -73,7 +73,7 @@ namespace DORVOLOR
         {
             int idx = 0;
 
-            // === [BARU] AUTO CHARGE: pilih mode sebelum menyala ===
+            // AUTO CHARGE: pilih mode sebelum menyala
             try
             {
                 AutoChargeWindow acDlg = new AutoChargeWindow { Owner = this };
@@ -82,13 +82,12 @@ namespace DORVOLOR
                 _chargeMode = (dlg == true) ? acDlg.SelectedMode : ChargeMode.Manual;
                 _origMarkChargeSetting = SetRoastPref.MarkCharge;
 
-                // Mode 2 (Envio) wajib memakai MarkCharge (Yes) karena CHARGEVALLAR diletakkan pada titik charge.
-                SetRoastPref.MarkCharge = (_chargeMode != default(ChargeMode)) && _origMarkChargeSetting;
+                // Selain mode Manual, charge ditandai otomatis hanya bila MarkCharge aslinya Yes.
+                SetRoastPref.MarkCharge = (_chargeMode != ChargeMode.Manual) && _origMarkChargeSetting;
 
                 ConvertCsvToBackground();
             }
             catch { }
-            // === [AKHIR BARU] ===
 
             ResetGraphics();
             HideRatio();
@@ -495,9 +494,9 @@ namespace DORVOLOR
                                 {
                                     if (vNextEvent.Val_BT != txtBT.Text)
                                     {
-                                        SetAnaWrites[1].bClicked = true; //tambahan
+                                        SetAnaWrites[1].bClicked = true;
                                         sldAna2.Value = String2Double(vNextEvent.Val_BT);
-                                        SetAnaWrites[1].bClicked = false; //tambahan
+                                        SetAnaWrites[1].bClicked = false;
                                     }
                                 }
                             }
@@ -511,9 +510,9 @@ namespace DORVOLOR
                                 {
                                     if (vNextEvent.Val_Burner != txtAna4.Text)
                                     {
-                                        SetAnaWrites[3].bClicked = true; //tambahan
+                                        SetAnaWrites[3].bClicked = true;
                                         sldAna4.Value = String2Double(vNextEvent.Val_Burner);
-                                        SetAnaWrites[3].bClicked = false; //tambahan
+                                        SetAnaWrites[3].bClicked = false;
                                     }
                                 }
                             }
@@ -527,9 +526,9 @@ namespace DORVOLOR
                                 {
                                     if (vNextEvent.Val_Damper != txtAna3.Text)
                                     {
-                                        SetAnaWrites[2].bClicked = true; //tambahan
+                                        SetAnaWrites[2].bClicked = true;
                                         sldAna3.Value = String2Double(vNextEvent.Val_Damper);
-                                        SetAnaWrites[2].bClicked = false; //tambahan
+                                        SetAnaWrites[2].bClicked = false;
                                     }
                                 }
                             }
@@ -543,9 +542,9 @@ namespace DORVOLOR
                                 {
                                     if (vNextEvent.Val_Drum != txtAna1.Text)
                                     {
-                                        SetAnaWrites[0].bClicked = true; //tambahan
+                                        SetAnaWrites[0].bClicked = true;
                                         sldAna1.Value = String2Double(vNextEvent.Val_Drum);
-                                        SetAnaWrites[0].bClicked = false; //tambahan
+                                        SetAnaWrites[0].bClicked = false;
                                     }
                                 }
                             }

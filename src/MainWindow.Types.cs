@@ -13,9 +13,6 @@ using TextBox = System.Windows.Controls.TextBox;
 
 namespace DORVOLOR
 {
-    /// <summary>
-    /// Interaction logic for MainWindow.xaml
-    /// </summary>
     public partial class MainWindow : Window
     {
         private static readonly TimeSpan _guardTPAfterCharge = TimeSpan.FromSeconds(60);

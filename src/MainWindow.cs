@@ -21,9 +21,6 @@ using Formatting = Newtonsoft.Json.Formatting;
 
 namespace DORVOLOR
 {
-    /// <summary>
-    /// Interaction logic for MainWindow.xaml
-    /// </summary>
     public partial class MainWindow : Window
     {
         private bool _buzzerBusy = false;
@@ -118,7 +115,7 @@ namespace DORVOLOR
         private ChargeMode _chargeMode = ChargeMode.Manual;
         private bool _origMarkChargeSetting;
 
-        // === Crosshair overlay visuals (Option B: Canvas snap line) ===
+        // === Crosshair overlay visuals (Canvas snap line) ===
         private Line _vLine;
         private Line _hLine;
         private Ellipse _dot;           // Red dot beneath the snap point

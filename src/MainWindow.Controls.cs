@@ -63,12 +63,10 @@ namespace DORVOLOR
             byte[] intBytes1 = BitConverter.GetBytes(int1);
             if (BitConverter.IsLittleEndian)
                 Array.Reverse(intBytes1);
-            byte[] result1 = intBytes1;
 
             byte[] intBytes2 = BitConverter.GetBytes(int2);
             if (BitConverter.IsLittleEndian)
                 Array.Reverse(intBytes2);
-            byte[] result2 = intBytes2;
 
             byte[] bytes = new byte[] { intBytes1[1], intBytes1[0], intBytes2[1], intBytes2[0] };
             float fVal = BitConverter.ToSingle(bytes, 0);
@@ -80,12 +78,10 @@ namespace DORVOLOR
             byte[] intBytes1 = BitConverter.GetBytes(int1);
             if (BitConverter.IsLittleEndian)
                 Array.Reverse(intBytes1);
-            byte[] result1 = intBytes1;
 
             byte[] intBytes2 = BitConverter.GetBytes(int2);
             if (BitConverter.IsLittleEndian)
                 Array.Reverse(intBytes2);
-            byte[] result2 = intBytes2;
 
             byte[] bytes = new byte[] { intBytes2[1], intBytes2[0], intBytes1[1], intBytes1[0] };
             float fVal = BitConverter.ToSingle(bytes, 0);
@@ -242,9 +238,7 @@ namespace DORVOLOR
                     if (SetModbus.ModType == "HTTP")
                     {
                         string vals = val.ToString();
-                        string cmds = "";
-
-                        cmds = ana.Command + vals;
+                        string cmds = ana.Command + vals;
 
                         var requestPost = new RestRequest(cmds, Method.Post);
                         restClient.Execute(requestPost);
@@ -273,8 +267,7 @@ namespace DORVOLOR
                 {
                     if(SetModbus.ModType == "HTTP")
                     {
-                            string cmds = "";
-                            cmds = btn.Command;
+                            string cmds = btn.Command;
                             var requestPost = new RestRequest(cmds, Method.Post);
                             restClient.Execute(requestPost);
                     }
@@ -451,7 +444,6 @@ namespace DORVOLOR
 
         private void SetToggleButton(string cmd)
         {
-            var j = 0;
             foreach (var dgw in SetDigWrites)
             {
                 if (cmd.Contains(dgw.CommandOn))
@@ -524,7 +516,6 @@ namespace DORVOLOR
                     }
                     logo.EndInit();
                 }
-                j++;
             }
         }
 

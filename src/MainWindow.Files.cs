@@ -435,7 +435,7 @@ namespace DORVOLOR
             string sres = "";
             try
             {
-                double d1 = 0, d2 = 0, dres = 0;
+                double d1 = 0, d2 = 0;
                 string str1 = deg1.Replace("°", "");
                 string str2 = deg2.Replace("°", "");
                 d1 = String2Double(str1);

@@ -342,14 +342,11 @@ namespace DORVOLOR
                 {
                     iMx++;
                     string[] ts = ce.Time.Split(':');
-                    int hh = int.Parse(ts[0]);
-                    int mm = int.Parse(ts[1]);
-                    double xct = 0;
-                    double val_Curr = 0;
-                    double tmp_Curr = 0;
-                    xct = hh + (mm * 1d / 60d);
-                    val_Curr = String2Double(ce.Val_BT);
-                    tmp_Curr = String2Double(ce.Val_ET);
+                    int min = int.Parse(ts[0]);
+                    int sec = int.Parse(ts[1]);
+                    double xct = min + (sec / 60d);
+                    double val_Curr = String2Double(ce.Val_BT);
+                    double tmp_Curr = String2Double(ce.Val_ET);
                     double vVal;
                     if (val_Last == -1)
                     {

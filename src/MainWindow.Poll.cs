@@ -13,8 +13,8 @@ namespace DORVOLOR
             {
                 try
                 {
-                    RestSharp.RestRequest restRequest = new RestSharp.RestRequest("/status");
-                    RestSharp.RestResponse restResponse = restClient.Execute(restRequest);
+                    RestRequest restRequest = new RestRequest("/status");
+                    RestResponse restResponse = restClient.Execute(restRequest);
 
                     if (restResponse != null && restResponse.Content != null)
                     {
@@ -153,9 +153,7 @@ namespace DORVOLOR
                         {
                             if (MyModbus == null || MyModbus.Connected == false)
                             {
-                                {
-                                    continue;
-                                }
+                                continue;
                             }
 
                             byte bsUID = byte.Parse(setInput.Slave);
@@ -221,16 +219,12 @@ namespace DORVOLOR
                         {
                             if (MyModbus == null || MyModbus.Connected == false || setInput.Enable == false)
                             {
-                                {
-                                    continue;
-                                }
+                                continue;
                             }
 
                             byte bsUID = byte.Parse(setInput.Slave);
                             MyModbus.UnitIdentifier = bsUID;
                             int Quantity = 1;
-                            iArr = null;
-
                             iArr = MyModbus.ReadHoldingRegisters(int.Parse(setInput.Register), Quantity);
 
                             if (iArr != null)
@@ -238,9 +232,7 @@ namespace DORVOLOR
                                 if (MyModbus.Connected == true)
                                 {
                                     lrx += 1;
-                                    string sval = "";
-
-                                    sval = iArr[0].ToString();
+                                    string sval = iArr[0].ToString();
 
                                     if (setInput.Divider == "1/10")
                                     {
@@ -314,8 +306,6 @@ namespace DORVOLOR
                         byte bsUID = setAna.lstCmdUid[1];
                         MyModbus.UnitIdentifier = bsUID;
                         int Quantity = 1;
-                        iArr = null;
-
                         iArr = MyModbus.ReadHoldingRegisters(setAna.lstCmdReg[1], Quantity);
                         if (iArr == null || MyModbus.Connected == false)
                         {
@@ -368,8 +358,6 @@ namespace DORVOLOR
                         byte bsUID = setDig.stsUid;
                         MyModbus.UnitIdentifier = bsUID;
                         int Quantity = 1;
-                        iArr = null;
-
                         iArr = MyModbus.ReadHoldingRegisters(setDig.stsReg, Quantity);
 
                         if (iArr != null)

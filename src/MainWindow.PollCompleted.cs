@@ -41,11 +41,8 @@ namespace DORVOLOR
                     {
                         if (objSetInput.Value != null)
                         {
-                            double Time_min = 0;
-                            double dVal = 0;
-
-                            Time_min = (double)TimeMin + (double)TimeSec * 1 / 60;
-                            dVal = String2Double(objSetInput.Value);
+                            double Time_min = TimeMin + TimeSec / 60.0;
+                            double dVal = String2Double(objSetInput.Value);
                             switch (index)
                             {
                                 case 1:
@@ -550,9 +547,7 @@ namespace DORVOLOR
                 foreach (clsSetAnaWrite objSetAnaWrite in SetAnaWrites)
                 {
                     index++;
-                    double Time_min = 0;
-
-                    Time_min = (double)TimeMin + (double)TimeSec * 1 / 60;
+                    double Time_min = TimeMin + TimeSec / 60.0;
                     double valueAna = (objSetAnaWrite.ValWrite != null) ? objSetAnaWrite.ValSlide : 0;
 
                     // Damper / Airflow / Burner diskalakan: min = 0%, max = 100%
@@ -756,19 +751,19 @@ namespace DORVOLOR
                                     {
                                         case 1:
                                             txtAna1.Text = ValInt.ToString();
-                                            sldAna1.Value = (double)ValInt;
+                                            sldAna1.Value = ValInt;
                                             break;
                                         case 2:
                                             txtAna2.Text = ValInt.ToString();
-                                            sldAna2.Value = (double)ValInt;
+                                            sldAna2.Value = ValInt;
                                             break;
                                         case 3:
                                             txtAna3.Text = ValInt.ToString();
-                                            sldAna3.Value = (double)ValInt;
+                                            sldAna3.Value = ValInt;
                                             break;
                                         case 4:
                                             txtAna4.Text = ValInt.ToString();
-                                            sldAna4.Value = (double)ValInt;
+                                            sldAna4.Value = ValInt;
                                             break;
 
                                         default:

@@ -633,8 +633,7 @@ namespace DORVOLOR
                             var ports = System.IO.Ports.SerialPort.GetPortNames();
                             if (ports.Length > 0)
                             {
-                                string[] _ports = ports;
-                                foreach (string _port in _ports)
+                                foreach (string _port in ports)
                                 {
                                     if (_port == SetModbus.ComPort)
                                     {

@@ -1,27 +1,16 @@
 using LiveCharts;
 using LiveCharts.Defaults;
-using LiveCharts.Wpf;
 using MaterialDesignThemes.Wpf;
-using Microsoft.Win32;
-using Newtonsoft.Json;
-using RestSharp;
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
-using System.Text.Json;
 using System.Text.RegularExpressions;
-using System.Threading;
 using System.Windows;
-using System.Windows.Automation.Peers;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
-using System.Windows.Threading;
 using Application = System.Windows.Application; // hindari ambigu MessageBox
 
 namespace DORVOLOR

@@ -1,24 +1,12 @@
 using System;
-using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
-using System.Windows.Media.Animation;
-using System.Text;
-using System.Linq;
-using System.Net.NetworkInformation;
-using System.Media;
-using Microsoft.Win32;
 using System.Diagnostics;
 using LiveCharts;
-using LiveCharts.Wpf;
-using Newtonsoft.Json;
 using RestSharp;
 using System.Windows.Input;
-using System.Net.Sockets;
 using LiveCharts.Defaults;
-using Microsoft.Web.WebView2.Core;
-using System.Windows.Media.Media3D;
 
 namespace DORVOLOR
 {

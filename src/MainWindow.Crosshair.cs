@@ -1,27 +1,12 @@
 using System;
-using System.Linq;
-using System.Net.Http;
-using System.Text.Json;
-using System.Text.Json.Serialization;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using Microsoft.Web.WebView2.Core;
 using System.Windows.Input;
-using System.Windows.Interop;
-using System.Windows.Media.Animation;
-
 
 using LiveCharts;
 using LiveCharts.Defaults;
-using LiveCharts.Wpf;
-using LiveCharts.Wpf.Charts.Base;
-using System.Windows.Threading;
-
-using System.Windows.Media.Effects;
-using Microsoft.Web.WebView2.Wpf;
 
 namespace DORVOLOR
 {

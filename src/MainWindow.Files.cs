@@ -1,27 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Ports;
 using System.Linq;
-using System.Net.NetworkInformation;
-using System.Threading;
-using System.Timers;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using LiveCharts;
-using LiveCharts.Wpf;
-using LiveCharts.Wpf.Charts.Base;
-using Microsoft.Web.WebView2.Core;
-using Microsoft.Web.WebView2.Wpf;
-using Newtonsoft.Json;
-using DORVOLOR;
-using DORVOLOR.Properties;
-using RestSharp;
-using MenuItem = System.Windows.Controls.MenuItem;
 using Path = System.IO.Path;
-using TextBox = System.Windows.Controls.TextBox;
 
 namespace DORVOLOR
 {

@@ -1,25 +1,9 @@
-using System.IO.Ports;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
-using System.Windows.Threading;
-using System.Net.Http;
-using System.Net.WebSockets;
-using System.Security.Cryptography;
-using System.Text.Json;
-using System.Text.Json.Serialization;
-using Microsoft.Web.WebView2.Wpf;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
-using RestSharp;
 using LiveCharts;
 using LiveCharts.Wpf;           //the WPF assembly  
-using LiveCharts.Defaults;      //for ObservableValue
-using System.Windows.Automation.Peers;
-using Microsoft.Win32;
-using Microsoft.Web.WebView2.Core;
 
 namespace DORVOLOR
 {

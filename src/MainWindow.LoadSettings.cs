@@ -1,21 +1,7 @@
 using System;
 using System.IO;
-using System.IO.Ports;
 using System.Linq;
-using System.Net.Http;
-using System.Net.NetworkInformation;
-using System.Security.Cryptography;
 using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Media.Animation;
-using System.Windows.Threading;
-using System.Collections.Concurrent;
-using Newtonsoft.Json;
-using Microsoft.Web.WebView2.Core;
-
-using LiveCharts;
-
-using LiveCharts.Wpf;
 
 namespace DORVOLOR
 {

@@ -1,27 +1,11 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
-using RestSharp;
-using System.IO.Ports;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Timers;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Media;
-using Newtonsoft.Json.Linq;
 using LiveCharts;
 using LiveCharts.Defaults;
-using LiveCharts.Wpf;
-using System.Windows.Threading;
-using Microsoft.Web.WebView2.Wpf;
-using System.Net.Http;
-using Microsoft.Web.WebView2.Core;
-using MaterialDesignThemes.Wpf;
-using Newtonsoft.Json;
-using System.Runtime.Versioning;
-using DORVOLOR;
-using System.Windows.Markup;
 
 namespace DORVOLOR
 {

@@ -1,20 +1,11 @@
-using LiveCharts;
-using LiveCharts.Defaults;
-using LiveCharts.Wpf;
-using Microsoft.Web.WebView2.Core;
-using Newtonsoft.Json;
 using RestSharp;
 using System;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
-using System.Net.NetworkInformation;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using System.Windows.Threading;
-using static DORVOLOR.MainWindow;
 
 namespace DORVOLOR
 {

@@ -3,25 +3,12 @@ using System.Collections.Generic;
 using EasyModbus;
 using System.Windows;
 using System.Windows.Media;
-using System.Threading;
 using System.Windows.Threading;
-using LiveCharts.Wpf;
 using LiveCharts;
 using LiveCharts.Defaults;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using Microsoft.Web.WebView2.Core;
-using Microsoft.Web.WebView2.Wpf;
-using System.Net.Http;
-using System.Text.Json;
-using Newtonsoft.Json.Linq;
-using System.ComponentModel.Design;
-using System.Security.Permissions;
-using System.Security;
-using System.Windows.Controls;
-using System.Windows.Interop;
-using System.Diagnostics;
 
 namespace DORVOLOR
 {

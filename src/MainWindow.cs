@@ -1,23 +1,10 @@
 using System;
-using System.Linq;
-using System.Net.NetworkInformation;
-using System.Runtime.InteropServices;
-using System.Runtime.Remoting.Channels;
-using System.Security.Cryptography.X509Certificates;
-using System.Timers;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
 using System.Windows.Shapes;
 using LiveCharts;
 using LiveCharts.Defaults;
-using LiveCharts.Wpf;
-using MaterialDesignThemes.Wpf;
-using Microsoft.Web.WebView2.Core;
-using Microsoft.Win32;
-using Newtonsoft.Json;
 using RestSharp;
-using Formatting = Newtonsoft.Json.Formatting;
 
 namespace DORVOLOR
 {

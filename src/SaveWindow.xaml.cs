@@ -5,8 +5,6 @@ using System.Linq;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Media;
-using System.Windows.Media.Imaging;
 using Path = System.IO.Path;
 using TextBox = System.Windows.Controls.TextBox;
 

@@ -195,7 +195,7 @@ namespace DORVOLOR
         internal Grid visPred;
         internal Image predRotate;
         internal RotateTransform rotate;
-        internal System.Windows.Shapes.Ellipse myrect;
+        internal System.Windows.Shapes.Ellipse predDot;
         internal TextBlock txtVisPred;
         internal Canvas CrosshairCanvas;
         internal MaterialDesignThemes.Wpf.ColorZone pnlPropb;
@@ -602,10 +602,10 @@ namespace DORVOLOR
 
             rotate = new RotateTransform();
             predRotate = new Image { Name = "predRotate", RenderTransform = rotate };
-            myrect = new System.Windows.Shapes.Ellipse { Name = "myrect", Width = 10, Height = 10, Fill = Brushes.Orange };
+            predDot = new System.Windows.Shapes.Ellipse { Name = "predDot", Width = 10, Height = 10, Fill = Brushes.Orange };
             txtVisPred = new TextBlock { Name = "txtVisPred", Margin = new Thickness(0, -28, 0, 0) };
             visPred = new Grid { Name = "visPred", Visibility = Visibility.Collapsed };
-            AddChildren(visPred, predRotate, myrect, txtVisPred);
+            AddChildren(visPred, predRotate, predDot, txtVisPred);
             visPred_ = new VisualElement { Name = "visPred_", UIElement = visPred };
 
             txtDeg1 = new TextBlock { Name = "txtDeg1" };

@@ -54,8 +54,8 @@ namespace DORVOLOR
             string Dates = ""; string Batch = ""; string Beans = ""; string Crops = ""; string Weights = ""; string Volumes = ""; string Densitys = ""; string Moistures = "";
             string Colors = ""; string Organizations = ""; string Operators = ""; string Machines = ""; string Models = ""; string Heatings = ""; string Pressures = ""; string Speeds = ""; string Notes = "";
             List<clsEvent> TheEvents = new List<clsEvent>();
-            string[] fileNames = File.ReadAllLines(sfile);
-            if (fileNames.Length > 0)
+            string[] fileLines = File.ReadAllLines(sfile);
+            if (fileLines.Length > 0)
             {
                 int c_Time = -1;
                 int c_BT = -1;
@@ -71,7 +71,7 @@ namespace DORVOLOR
                 int e_2Crack = -1;
                 int e_Drop = -1;
                 int e_CoolEnd = -1;
-                foreach (string s in fileNames)
+                foreach (string s in fileLines)
                 {
                     if (s.Contains("="))
                     {
@@ -423,16 +423,16 @@ namespace DORVOLOR
                         txtDuration.Text = ce.Time + " (Min)";
                         if (pnlCrack1b.Visibility == Visibility.Visible) // waktu development hanya bila log ini punya 1ST CRACK
                         {
-                        string sFCT = txtCrack1Timeb.Text;
-                        string sDRP = txtDropTimeb.Text;
-                        string[] arrFCTr = sFCT.Split(':');
-                        string[] arrDRP = sDRP.Split(':');
-                        int tFCT = int.Parse(arrFCTr[0]) * 60 + int.Parse(arrFCTr[1]);
-                        int tDRP = int.Parse(arrDRP[0]) * 60 + int.Parse(arrDRP[1]);
-                        int diff = tDRP - tFCT;
-                        string sMM = (diff / 60).ToString();
-                        string sSS = (diff % 60).ToString("00");
-                        txtDevelop.Text = sMM + ":" + sSS + " (Min)";
+                            string sFCT = txtCrack1Timeb.Text;
+                            string sDRP = txtDropTimeb.Text;
+                            string[] arrFCTr = sFCT.Split(':');
+                            string[] arrDRP = sDRP.Split(':');
+                            int tFCT = int.Parse(arrFCTr[0]) * 60 + int.Parse(arrFCTr[1]);
+                            int tDRP = int.Parse(arrDRP[0]) * 60 + int.Parse(arrDRP[1]);
+                            int diff = tDRP - tFCT;
+                            string sMM = (diff / 60).ToString();
+                            string sSS = (diff % 60).ToString("00");
+                            txtDevelop.Text = sMM + ":" + sSS + " (Min)";
                         }
                         else txtDevelop.Text = "-";
                         txtRor3.Text = ce.Val_ROR;
@@ -514,35 +514,35 @@ namespace DORVOLOR
                     }
                     if (damperBlock < 0)
                     {
-                    vVal = String2Double(ce.Val_Damper);
-                    val_Curr = vVal;
-                    if (SerDamperb.Values.Count > 1)
-                    {
-                        ObservablePoint p = (ObservablePoint)SerDamperb.Values[SerDamperb.Values.Count - 1];
-                        ObservablePoint p1 = (ObservablePoint)SerDamperb.Values[SerDamperb.Values.Count - 2];
-                        if (p1.Y != val_Curr) SerDamperb.Values.Add(new ObservablePoint(xct, val_Curr));
-                        else p.X = xct;
-                    }
-                    else
-                    {
-                        SerDamperb.Values.Add(new ObservablePoint(xct, val_Curr));
-                    }
+                        vVal = String2Double(ce.Val_Damper);
+                        val_Curr = vVal;
+                        if (SerDamperb.Values.Count > 1)
+                        {
+                            ObservablePoint p = (ObservablePoint)SerDamperb.Values[SerDamperb.Values.Count - 1];
+                            ObservablePoint p1 = (ObservablePoint)SerDamperb.Values[SerDamperb.Values.Count - 2];
+                            if (p1.Y != val_Curr) SerDamperb.Values.Add(new ObservablePoint(xct, val_Curr));
+                            else p.X = xct;
+                        }
+                        else
+                        {
+                            SerDamperb.Values.Add(new ObservablePoint(xct, val_Curr));
+                        }
                     }
                     if (drumBlock < 0)
                     {
-                    vVal = String2Double(ce.Val_Drum);
-                    val_Curr = vVal;
-                    if (SerDrumb.Values.Count > 1)
-                    {
-                        ObservablePoint p = (ObservablePoint)SerDrumb.Values[SerDrumb.Values.Count - 1];
-                        ObservablePoint p1 = (ObservablePoint)SerDrumb.Values[SerDrumb.Values.Count - 2];
-                        if (p1.Y != val_Curr) SerDrumb.Values.Add(new ObservablePoint(xct, val_Curr));
-                        else p.X = xct;
-                    }
-                    else
-                    {
-                        SerDrumb.Values.Add(new ObservablePoint(xct, val_Curr));
-                    }
+                        vVal = String2Double(ce.Val_Drum);
+                        val_Curr = vVal;
+                        if (SerDrumb.Values.Count > 1)
+                        {
+                            ObservablePoint p = (ObservablePoint)SerDrumb.Values[SerDrumb.Values.Count - 1];
+                            ObservablePoint p1 = (ObservablePoint)SerDrumb.Values[SerDrumb.Values.Count - 2];
+                            if (p1.Y != val_Curr) SerDrumb.Values.Add(new ObservablePoint(xct, val_Curr));
+                            else p.X = xct;
+                        }
+                        else
+                        {
+                            SerDrumb.Values.Add(new ObservablePoint(xct, val_Curr));
+                        }
                     }
                     vVal = String2Double(ce.Val_BT);
                     lstBTs.Add(vVal);
@@ -607,23 +607,23 @@ namespace DORVOLOR
                 AddRecentFiles(sfile);
                 if (bConnected)
                 {
-                    clsEvent ze = MyAutoEvents[0];
-                    if (ze.Val_BT != txtBT.Text)
+                    clsEvent firstEvent = MyAutoEvents[0];
+                    if (firstEvent.Val_BT != txtBT.Text)
                     {
                         if (pnlAna2.Visibility == Visibility.Visible && lblAna2.Text == "PID-BT")
                         {
-                            sldAna2.Value = String2Double(ze.Val_BT);
+                            sldAna2.Value = String2Double(firstEvent.Val_BT);
                         }
                     }
                     if (pnlAna4.Visibility == Visibility.Visible && lblAna4.Text == "BURNER")
                     {
-                        if (ze.Val_Burner != txtAna4.Text)
-                            sldAna4.Value = String2Double(ze.Val_Burner);
+                        if (firstEvent.Val_Burner != txtAna4.Text)
+                            sldAna4.Value = String2Double(firstEvent.Val_Burner);
                     }
                     if (pnlAna3.Visibility == Visibility.Visible && lblAna3.Text == "DAMPER")
                     {
-                        if (ze.Val_Damper != txtAna3.Text)
-                            sldAna3.Value = String2Double(ze.Val_Damper);
+                        if (firstEvent.Val_Damper != txtAna3.Text)
+                            sldAna3.Value = String2Double(firstEvent.Val_Damper);
                     }
                 }
                 SetChart2Back();

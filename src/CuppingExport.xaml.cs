@@ -7,10 +7,8 @@ using System.Text.Json;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
+using Microsoft.Web.WebView2.Core;
 using Microsoft.Win32;
-using CoreWebView2Env = Microsoft.Web.WebView2.Core.CoreWebView2Environment;
-using CoreWebView2EnvOptions = Microsoft.Web.WebView2.Core.CoreWebView2EnvironmentOptions;
-using CoreWebView2WebMessageReceivedEventArgs = Microsoft.Web.WebView2.Core.CoreWebView2WebMessageReceivedEventArgs;
 
 namespace DORVOLOR
 {
@@ -66,7 +64,7 @@ namespace DORVOLOR
                     Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
                     "DORVOLOR Ai+", "WebView2");
                 Directory.CreateDirectory(userData);
-                var env = await CoreWebView2Env.CreateAsync(null, userData, null);
+                var env = await CoreWebView2Environment.CreateAsync(null, userData, null);
                 await Web.EnsureCoreWebView2Async(env);
 
                 // save csv path if any
@@ -376,7 +374,7 @@ namespace DORVOLOR
                     }
                 };
 
-                var srcHtml = FindSmartCoffeeHtml();
+                var srcHtml = FindExportCuppingHtml();
 
                 if (string.IsNullOrEmpty(srcHtml) || !File.Exists(srcHtml))
                 {
@@ -391,7 +389,7 @@ namespace DORVOLOR
                 Web.CoreWebView2.SetVirtualHostNameToFolderMapping(
                     "appassets",
                     assetsDir,
-                    Microsoft.Web.WebView2.Core.CoreWebView2HostResourceAccessKind.Allow);
+                    CoreWebView2HostResourceAccessKind.Allow);
 
                 // shim data before load kb_loader.js (or tolerant error)
                 var shim = @"
@@ -412,7 +410,7 @@ namespace DORVOLOR
                 // intercept requests to https://appassets/kb_loader.js and serve local file ./aichat/kb_loader.js
                 Web.CoreWebView2.AddWebResourceRequestedFilter(
                     "https://appassets/kb_loader.js",
-                    Microsoft.Web.WebView2.Core.CoreWebView2WebResourceContext.Script);
+                    CoreWebView2WebResourceContext.Script);
 
                 Web.CoreWebView2.WebResourceRequested += (s, e2) =>
                 {
@@ -464,7 +462,7 @@ namespace DORVOLOR
         }
 
         // handling back to Home from JS
-        private void HandleHomeNavigation(object? sender, Microsoft.Web.WebView2.Core.CoreWebView2NavigationStartingEventArgs e)
+        private void HandleHomeNavigation(object? sender, CoreWebView2NavigationStartingEventArgs e)
         {
             try
             {
@@ -510,7 +508,7 @@ namespace DORVOLOR
         }
 
         // helper method to find exportcupping.html
-        private string FindSmartCoffeeHtml()
+        private string FindExportCuppingHtml()
         {
             string BaseDir = AppContext.BaseDirectory;
 
@@ -530,9 +528,9 @@ namespace DORVOLOR
             // kandidat folder
             var dirs = new[]
             {
-                // aman DIR
+                // folder exe
                 p0, Path.Combine(p0, "assets"), Path.Combine(p0, "export"), Path.Combine(p0, "html"),
-                // mundur rEL
+                // folder induknya, naik sampai empat tingkat
                 p1, Path.Combine(p1, "assets"), Path.Combine(p1, "export"), Path.Combine(p1, "html"),
                 p2, Path.Combine(p2, "assets"), Path.Combine(p2, "export"), Path.Combine(p2, "html"),
                 p4, Path.Combine(p4, "assets"), Path.Combine(p4, "export"), Path.Combine(p4, "html"),
@@ -540,7 +538,7 @@ namespace DORVOLOR
                 Path.Combine(p4, "XCoffee")
             }.Where(d => !string.IsNullOrEmpty(d)).Distinct().ToArray();
 
-            // allow kedua namaa
+            // kedua nama diterima
             var names = new[] { "exportcupping.html", "exportcupping.htm" };
 
             foreach (var d in dirs)

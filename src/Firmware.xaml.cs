@@ -1,8 +1,7 @@
 using System;
 using System.IO;
 using System.Windows;
-using CoreWebView2Env = Microsoft.Web.WebView2.Core.CoreWebView2Environment;
-using CoreWebView2EnvOptions = Microsoft.Web.WebView2.Core.CoreWebView2EnvironmentOptions;
+using Microsoft.Web.WebView2.Core;
 
 namespace DORVOLOR
 {
@@ -43,7 +42,7 @@ namespace DORVOLOR
                     "DORVOLOR Ai+", "WebView2");
                 Directory.CreateDirectory(userData);
 
-                var env = await CoreWebView2Env.CreateAsync(null, userData, null);
+                var env = await CoreWebView2Environment.CreateAsync(null, userData, null);
                 await FirmwareWeb.EnsureCoreWebView2Async(env);
 
                 var fileUri = new Uri(htmlPath);

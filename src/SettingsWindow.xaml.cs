@@ -23,7 +23,7 @@ namespace DORVOLOR
         private bool isMouseDown;
 
         private const double ROR_SMOOTH_SEC_DEFAULT = 12d;
-        private const double ROR_SLEW_PER_SEC_DEFAULT_DEFAULT = 0.6;
+        private const double ROR_SLEW_PER_SEC_DEFAULT = 0.6;
         private const double ROR_DELTA_SPAN_BASE_DEFAULT = 10d;
         
         public SettingsWindow()
@@ -445,7 +445,7 @@ namespace DORVOLOR
             // ---- RoR Advanced ----
             try
             {
-                double sSec = ROR_SMOOTH_SEC_DEFAULT, sSlew = ROR_SLEW_PER_SEC_DEFAULT_DEFAULT, sSpan = ROR_DELTA_SPAN_BASE_DEFAULT;
+                double sSec = ROR_SMOOTH_SEC_DEFAULT, sSlew = ROR_SLEW_PER_SEC_DEFAULT, sSpan = ROR_DELTA_SPAN_BASE_DEFAULT;
                 try { sSec = setAll.SetRoastPref.ROR_SmoothSec; } catch { }
                 try { sSlew = setAll.SetRoastPref.ROR_SlewPerSec; } catch { }
                 try { sSpan = setAll.SetRoastPref.ROR_DeltaSpanSec; } catch { }
@@ -907,14 +907,6 @@ namespace DORVOLOR
             setAll.SetRoastPref.MarkCrack2   = (togMarkCrack2?.IsChecked == true);
             setAll.SetRoastPref.MarkDrop     = (togMarkDrop?.IsChecked == true);
 
-            // ---- Ambil nilai RoR lama dari instance aktif
-            double smooth = ROR_SMOOTH_SEC_DEFAULT;
-            double slew   = ROR_SLEW_PER_SEC_DEFAULT_DEFAULT;
-            double span   = ROR_DELTA_SPAN_BASE_DEFAULT;
-            try { smooth = MainWindow.AppWindow.SetRoastPref.ROR_SmoothSec; } catch { }
-            try { slew   = MainWindow.AppWindow.SetRoastPref.ROR_SlewPerSec; } catch { }
-            try { span   = MainWindow.AppWindow.SetRoastPref.ROR_DeltaSpanSec; } catch { }
-
             // Delta dan waktu RoR dari UI
             if (TryParseDouble(cboRorDelta?.Text, out var v10)) setAll.SetRoastPref.ROR_Delta = v10;
             if (TryParseInt(txtRorTime?.Text, out var v11))   setAll.SetRoastPref.ROR_Time  = v11;
@@ -932,7 +924,7 @@ namespace DORVOLOR
 
             // ---- RoR Advanced (dibaca dari Tag combo ke setAll) ----
             var sSec = ReadComboTag(cboRorSmoothSec,     ROR_SMOOTH_SEC_DEFAULT);
-            var sSlew= ReadComboTag(cboRorSlewPerSec,    ROR_SLEW_PER_SEC_DEFAULT_DEFAULT);
+            var sSlew= ReadComboTag(cboRorSlewPerSec,    ROR_SLEW_PER_SEC_DEFAULT);
             var sSpan= ReadComboTag(cboRorDeltaSpanBase, ROR_DELTA_SPAN_BASE_DEFAULT);
 
             try { setAll.SetRoastPref.ROR_SmoothSec     = sSec;   } catch { }
@@ -1011,8 +1003,8 @@ namespace DORVOLOR
         {
             if (cboModType == null || grdModbus == null || grdHttp == null ||
                 grdModRtu == null || grdModTcp == null || grdInputModbus == null ||
-                grdInputHttp == null || rowExSlave == null || rowExReg == null ||
-                rowExDiv == null || rowExCmd == null)
+                grdInputHttp == null || colExSlave == null || colExReg == null ||
+                colExDiv == null || colExCmd == null)
                 return;
 
             var idx = cboModType.SelectedIndex;
@@ -1027,10 +1019,10 @@ namespace DORVOLOR
                     grdHttp.Visibility      = Visibility.Collapsed;
                     grdInputModbus.Visibility = Visibility.Visible;
                     grdInputHttp.Visibility   = Visibility.Collapsed;
-                    rowExSlave.Width = new GridLength(100);
-                    rowExReg.Width   = new GridLength(200);
-                    rowExDiv.Width   = new GridLength(100);
-                    rowExCmd.Width   = new GridLength(0);
+                    colExSlave.Width = new GridLength(100);
+                    colExReg.Width   = new GridLength(200);
+                    colExDiv.Width   = new GridLength(100);
+                    colExCmd.Width   = new GridLength(0);
                     break;
 
                 case 1: // ---------- TCP ----------
@@ -1040,10 +1032,10 @@ namespace DORVOLOR
                     grdHttp.Visibility      = Visibility.Collapsed;
                     grdInputModbus.Visibility = Visibility.Visible;
                     grdInputHttp.Visibility   = Visibility.Collapsed;
-                    rowExSlave.Width = new GridLength(100);
-                    rowExReg.Width   = new GridLength(200);
-                    rowExDiv.Width   = new GridLength(100);
-                    rowExCmd.Width   = new GridLength(0);
+                    colExSlave.Width = new GridLength(100);
+                    colExReg.Width   = new GridLength(200);
+                    colExDiv.Width   = new GridLength(100);
+                    colExCmd.Width   = new GridLength(0);
                     break;
 
                 default: // ---------- HTTP ----------
@@ -1053,10 +1045,10 @@ namespace DORVOLOR
                     grdHttp.Visibility        = Visibility.Visible;
                     grdInputModbus.Visibility = Visibility.Collapsed;
                     grdInputHttp.Visibility   = Visibility.Visible;
-                    rowExSlave.Width = new GridLength(0);
-                    rowExReg.Width   = new GridLength(0);
-                    rowExDiv.Width   = new GridLength(0);
-                    rowExCmd.Width   = new GridLength(200);
+                    colExSlave.Width = new GridLength(0);
+                    colExReg.Width   = new GridLength(0);
+                    colExDiv.Width   = new GridLength(0);
+                    colExCmd.Width   = new GridLength(200);
                     break;
             }
         }

@@ -43,7 +43,7 @@ namespace DORVOLOR
                         string jsonString = args.WebMessageAsJson;
                         
                         // Parse JSON string ke JsonElement
-                        var root = System.Text.Json.JsonDocument.Parse(jsonString).RootElement;
+                        var root = JsonDocument.Parse(jsonString).RootElement;
 
                         if (root.TryGetProperty("type", out var tEl) && tEl.GetString() == "nav" &&
                             root.TryGetProperty("to", out var toEl))

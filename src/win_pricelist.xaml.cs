@@ -25,7 +25,7 @@ namespace DORVOLOR
         private static DateTime _lastCacheTime = DateTime.MinValue;
         private static readonly TimeSpan CacheDuration = TimeSpan.FromMinutes(10); // Cache valid 10 menit
 
-        // Row handler (a)-(b)
+        // Klik baris: debounce, lalu konfirmasi dan buka link
         private bool _dialogOpen = false;
         private object _lastClickItem = null;
         private DateTime _lastClickAt = DateTime.MinValue;
@@ -40,7 +40,7 @@ namespace DORVOLOR
                 var it = row.Item as PriceItem; if (it == null) return;
                 if (string.IsNullOrWhiteSpace(it.Link)) return;
 
-                // Spam-proofing (a)
+                // Spam-proofing
                 var now = DateTime.Now;
                 if (_lastClickItem == it && (now - _lastClickAt).TotalMilliseconds < SingleClickDebounceMs)
                     return;
@@ -54,7 +54,7 @@ namespace DORVOLOR
                     MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
-        // Dialog + Open-in-default-browser (b)
+        // Dialog + Open-in-default-browser
         private void OpenProductConfirm(PriceItem it)
         {
             if (_dialogOpen) return;
@@ -339,7 +339,7 @@ namespace DORVOLOR
                 default: hex = "#ffffff"; break;
             }
 
-            return (SolidColorBrush)new BrushConverter().ConvertFromString(hex);
+            return new BrushConverter().ConvertFromString(hex);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -1,6 +1,4 @@
-using DORVOLOR;
 using System.Windows;
-using System.Windows.Controls;
 
 namespace DORVOLOR
 {

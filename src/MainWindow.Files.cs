@@ -291,7 +291,7 @@ namespace DORVOLOR
         void CalcRatio(bool back)
         {
             string charge_time, dryend_time, crack1_time, drop_time;
-            string charge_val, dryend_val, crack1_val, drop_val;
+            string tp_val, dryend_val, crack1_val, drop_val;
 
             if (!back)
             {
@@ -299,7 +299,7 @@ namespace DORVOLOR
                 dryend_time = txtDryEndTime.Text;
                 crack1_time = txtCrack1Time.Text;
                 drop_time = txtDropTime.Text;
-                charge_val = txtTPVal.Text;
+                tp_val = txtTPVal.Text;
                 dryend_val = txtDryEndVal.Text;
                 crack1_val = txtCrack1Val.Text;
                 drop_val = txtDropVal.Text;
@@ -310,14 +310,14 @@ namespace DORVOLOR
                 dryend_time = txtDryEndTimeb.Text;
                 crack1_time = txtCrack1Timeb.Text;
                 drop_time = txtDropTimeb.Text;
-                charge_val = txtTPValb.Text;
+                tp_val = txtTPValb.Text;
                 dryend_val = txtDryEndValb.Text;
                 crack1_val = txtCrack1Valb.Text;
                 drop_val = txtDropValb.Text;
             }
 
             txtMin1.Text = SubTime(dryend_time, charge_time);
-            txtDeg1.Text = SubDeg(dryend_val, charge_val);
+            txtDeg1.Text = SubDeg(dryend_val, tp_val);
             txtPer1.Text = GetRatio(txtMin1.Text, drop_time);
 
             double dbl_dryend_time = GetDoubleFromTime(dryend_time);

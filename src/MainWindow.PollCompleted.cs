@@ -436,7 +436,7 @@ namespace DORVOLOR
                                 }
                                 if (Time_min >= axisX.MaxValue)
                                 {
-                                    double dVal2 = (int)((Time_min - axisX.MaxValue) / 1) + 1;
+                                    double dVal2 = (int)(Time_min - axisX.MaxValue) + 1;
                                     axisX.MaxValue = axisX.MaxValue + dVal2;
                                 }
                             }
@@ -848,14 +848,14 @@ namespace DORVOLOR
                                 {
                                     bCooling = true;
 
-                                    int TPcoolingIndex = SetDigWrites.FindIndex(a => { return a.Label == "COOLING" && a.Enable; });
+                                    int coolingIndex = SetDigWrites.FindIndex(a => { return a.Label == "COOLING" && a.Enable; });
 
-                                    if (TPcoolingIndex >= 0)
+                                    if (coolingIndex >= 0)
                                     {
-                                        SetDigWrites[TPcoolingIndex].ValWrite = "ON";
-                                        SetDigWrites[TPcoolingIndex].ReqWrite = true;
+                                        SetDigWrites[coolingIndex].ValWrite = "ON";
+                                        SetDigWrites[coolingIndex].ReqWrite = true;
 
-                                        SetToggleButton(SetDigWrites[TPcoolingIndex].CommandOn);
+                                        SetToggleButton(SetDigWrites[coolingIndex].CommandOn);
                                     }
                                 }
                             }
